@@ -4,7 +4,6 @@ using Norvano.VW.RT.Web.Core;
 using VWEX = Norvano.VW.RT.Web.Core.VWException;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Utility;
-using Norvano.VW.RT.Web.Controls.Context;
 using Norvano.VW.RT.Web.Controls.Data;
 
 namespace Norvano.VW.RT.Web.Controls

@@ -7,7 +7,6 @@ using System.Configuration;
 using System.Web.SessionState;
 using System.Collections.Generic;
 using Norvano.VW.RT.Web.Core;
-using Norvano.VW.RT.Kernel;
 using Norvano.VW.RT.Web.Utility;
 using Norvano.VW.RT.Web.Controls.Data;
 using Norvano.VW.RT.Web.Controls.Property;

@@ -4,7 +4,6 @@ namespace Norvano.VW.RT.Web.Controls
 	using System.Xml;
     using Norvano.VW.RT.Web.Controls.Data;
     using Norvano.VW.RT.Web.Controls.Property;
-    using Norvano.VW.RT.Web.Controls.Util;
     using Norvano.VW.RT.Web.Core;
     using Norvano.VW.RT.Web.Logger;
 

@@ -39,6 +39,8 @@ namespace Norvano.VW.RT.Web.Controls
         RSAssorted = 11,
         
         RSSlider = 12,
+
+        ctRSEdit = RSEdit,
     }
 }
 namespace Norvano.VW.RT.Web.Controls
@@ -301,6 +303,8 @@ namespace Norvano.VW.RT.Web.Controls
         SetTabBackgroundColor = 20,
         
         SetTabStyle = 21,
+
+        IsVisible = Visible,
     }
     
     /// <summary>
@@ -315,6 +319,13 @@ namespace Norvano.VW.RT.Web.Controls
         Application = 1,
         
         User = 2,
+
+        /// <summary>
+        /// The system (security) state's setter, under the names the state code uses.
+        /// </summary>
+        Developer = System,
+
+        Security = System,
     }
 }
 namespace Norvano.VW.RT.Web.Controls

@@ -20,5 +20,13 @@ namespace Norvano.VW.RT.Web.Core
         renderForExport = 2,
         renderListItems = 3,
         renderPivotData = 4,
+        /// <summary>
+        /// The names the controls use for a full render: the same value as renderComplete,
+        /// which is what every caller passes.
+        /// </summary>
+        renderAll = renderComplete,
+        renderFull = renderComplete,
+        renderInit = renderComplete,
+        renderInitial = renderComplete,
     }
 }

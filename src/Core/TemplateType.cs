@@ -10,7 +10,8 @@ namespace Norvano.VW.RT.Web.Core
         Control,
         Column,
         Row,
-        Cell
+        Cell,
+        None = -1
     }
 
     public enum ForEachType

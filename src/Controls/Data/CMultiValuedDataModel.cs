@@ -76,7 +76,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
         /// Writes a cell, mirrors it into the synchronize chain two levels deep, then snaps it to a
         /// list choice and copies the matching position into linked hidden columns.
         /// </summary>
-        public void SetViewData(long instance, string viewName, string value)
+        public virtual void SetViewData(long instance, string viewName, string value)
         {
             // Adds at most one row per call, so rows must be created in order; the row is then
             // read at _rowInstance[instance], which needs a row already at that index.
@@ -169,7 +169,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
             }
         }
 
-        public string GetViewData(long instance, string viewName)
+        public virtual string GetViewData(long instance, string viewName)
         {
             string viewData = string.Empty;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 
 using Norvano.VW.RT.Web.Controls.Property;
-using Norvano.VW.RT.Web.Controls.Multilanguage;
 
 namespace Norvano.VW.RT.Web.Controls.Data
 {

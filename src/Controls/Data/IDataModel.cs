@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using System.Collections;
-using Norvano.VW.RT.State;
 using Norvano.VW.RT.Web.Core;
 using Norvano.VW.RT.Web.Controls;
 using Norvano.VW.RT.Web.Controls.Property;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Norvano.VW.RT.State;
 using Norvano.VW.RT.Web.Core;
 using Norvano.VW.RT.Web.Controls;
 using Norvano.VW.RT.Web.Controls.Property;

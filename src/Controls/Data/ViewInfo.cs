@@ -10,7 +10,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
     /// 
     /// Represents the different types of view
     /// </summary>
-    enum ViewType
+    enum ViewInfoType
     {
         ViewTypeNormal,
         ViewTypeConstant,
