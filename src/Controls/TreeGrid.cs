@@ -4,6 +4,7 @@ using System.Xml;
 using Norvano.VW.RT.Web.Controls.Data;
 using Norvano.VW.RT.Web.Core;
 using Norvano.VW.RT.Web.Utility;
+using Norvano.VW.RT.Web.Logger;
 
 namespace Norvano.VW.RT.Web.Controls
 {

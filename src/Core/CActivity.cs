@@ -1,5 +1,4 @@
 using Norvano.VW.RT.Web.Controls.Data;
-using Norvano.VW.RT.Web.Controls.ListOfValue;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.UIMetaData;
 using System;

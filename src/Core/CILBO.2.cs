@@ -16,8 +16,6 @@ namespace Norvano.VW.RT.Web.Core
     using Norvano.VW.RT.State;
     using Norvano.VW.RT.Communicator;
     using Norvano.VW.RT.IClientCommunicator;
-    using Norvano.VW.RT.Utility;
-    using Norvano.VW.RT.XMLFormatter;
     using Norvano.VW.RT.Web.UIMetaData;
     using Norvano.VW.RT.Web.UIMetaDataTypes;
     using Norvano.VW.RT.Web.Logger;

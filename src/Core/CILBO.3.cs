@@ -20,8 +20,6 @@ using Norvano.VW.RT.Web.UIMetaData;
 using Norvano.VW.RT.Web.UIMetaDataTypes;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Controls;
-using Norvano.VW.RT.Web.Utilities;
-using Norvano.VW.RT.Web.Util;
 using Norvano.VW.RT.Web;
 
 
@@ -64,7 +62,7 @@ namespace Norvano.VW.RT.Web.Core
                 // CILBO-GSD-10.
                 ISessionManager sessManager = (ISessionManager)HttpContext.Current.Session["SessionManager"];
                 context = sessManager.GetContextObject();
-                IAppState appstate = sessManager.GetAuthorizedInfoObject();
+                IAuthorizedActivitiesAndOULists appstate = sessManager.GetAuthorizedInfoObject();
                 ilboInfoElement = GetIlboInfoElement(renderer, nodeScreenInfo);
                 controlInfoElement = GetControlInfoElement(renderer, nodeScreenInfo);
 

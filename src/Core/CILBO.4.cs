@@ -14,7 +14,6 @@ using Norvano.VW.RT.Web.Logger;
 using System.Diagnostics;
 
 using System.Linq;
-using WebConfig;
 using Norvano.VW.RT.Web.TaskCallout;
 using VWMail;
 

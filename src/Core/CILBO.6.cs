@@ -6,11 +6,9 @@ using System.Xml;
 using System.IO;
 using System.Xml.Linq;
 using com.norvano.vw.tp;
-using com.norvano.vw.dto;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Controls;
 using Norvano.VW.RT.Web.IEDK;
-using Norvano.VW.RT.Web.Exceptions;
 using Norvano.VW.RT.Web.Utility;
 
 namespace Norvano.VW.RT.Web.Core

@@ -14,7 +14,6 @@ using System.Net.Configuration;
 using System.Web.Caching;
 using Norvano.VW.RT.Web.Utility;
 using Norvano.VW.RT.Web.Logger;
-using Norvano.VW.RT.Web.Security;
 using Norvano.VW.RT.Web.Controls;
 using Norvano.VW.RT.Web.Controls.Data.Pivot;
 using Norvano.VW.RT.IClientCommunicator;
@@ -278,7 +277,11 @@ namespace Norvano.VW.RT.Web.Core
         {
             None,
             iEDKILBO,
-            ExtnILBO
+            ExtnILBO,
+            // A plain screen with no extension, under the names the screen code uses.
+            Base = None,
+            webVC = None,
+            Default = None
         };
     }
 }

@@ -651,7 +651,7 @@ namespace Norvano.VW.RT.Web.Core
                             // iPgIdx and iCtrlIdx are passed by ref and carried from one control
                             // to the next, so the lookup receives the position left by the
                             // previous control.
-                            ControlAttributes oCtrlAttrs = _UI.GetControlDetails(sCtrlName, ref iPgIdx, ref iCtrlIdx);
+                            ControlAttributes oCtrlAttrs = _UI.GetControlDetails(sCtrlName, out iPgIdx, out iCtrlIdx);
                             switch (oCtrlAttrs.ControlType)
                             {
                                 case CONTROLTYPE.RSEdit:

@@ -7,6 +7,15 @@ namespace Norvano.VW.RT.Web.Core
     {
         flowIn,
         flowOut,
-        flowInOut
+        flowInOut,
+
+        // The names the screen code uses: for a service segment (Input, Output, Both) and for a
+        // link's subscription (None: into the child only, TwoWay, Transfer: back to the parent).
+        Input = flowIn,
+        Output = flowOut,
+        Both = flowInOut,
+        None = flowIn,
+        TwoWay = flowInOut,
+        Transfer = flowOut
     }
 }

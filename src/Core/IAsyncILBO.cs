@@ -8,7 +8,6 @@ using System.Xml;
 using Norvano.VW.RT.State;
 using Norvano.VW.RT.Web;
 using Norvano.VW.RT.Web.Controls;
-using Norvano.VW.RT.Web.AppContext;
 namespace Norvano.VW.RT.Web.Core
 {
     //<summary>

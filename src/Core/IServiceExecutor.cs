@@ -1,12 +1,9 @@
 using System;
-using System.ServiceModel;
 using Norvano.VW.RT.State;
-using Microsoft.WindowsAzure.ServiceRuntime;
 using Microsoft.WindowsAzure.Storage;
 using Microsoft.WindowsAzure.Storage.Blob;
 using Microsoft.WindowsAzure.Storage.RetryPolicies;
 using System.Net.Mail;
-using Norvano.VW.RT.Web.AppContext;
 using System.Web;
 using Norvano.VW.RT.Web.Controls;
 

@@ -1,7 +1,6 @@
 using System;
 using Norvano.VW.RT.State;
 using Norvano.VW.RT.Portlet;
-using Norvano.VW.RT.Web.AppContext;
 
 namespace Norvano.VW.RT.Web.Core
 {

@@ -439,7 +439,7 @@ namespace Norvano.VW.RT.Web.Core
         }
 
 
-        public void SetServicePropertySource(string dataitemName, FlowAttribute flowAttribute, string controlID, string viewName, DIPropertyType propertyType, Controls.PropertyNames propertyName)
+        public void SetServicePropertySource(string dataitemName, FlowAttribute flowAttribute, string controlID, string viewName, DIPropertyType propertyType, Web.Controls.PropertyNames propertyName)
         {
             string traceMessage = string.Empty;
             try
@@ -461,7 +461,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        public void SetServiceLayoutPropertySource(string dataitemName, FlowAttribute flowAttribute, string layoutControlID, DIPropertyType propertyType, Controls.PropertyNames propertyName)
+        public void SetServiceLayoutPropertySource(string dataitemName, FlowAttribute flowAttribute, string layoutControlID, DIPropertyType propertyType, Web.Controls.PropertyNames propertyName)
         {
             string traceMessage = string.Empty;
             try
@@ -482,7 +482,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        public void SetServiceTabPropertySource(string dataitemName, FlowAttribute flowAttribute, string tabControlID, DIPropertyType propertyType, Controls.PropertyNames propertyName)
+        public void SetServiceTabPropertySource(string dataitemName, FlowAttribute flowAttribute, string tabControlID, DIPropertyType propertyType, Web.Controls.PropertyNames propertyName)
         {
             string traceMessage = string.Empty;
             try
@@ -1150,7 +1150,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        public void SetCalloutPropertySource(string dataitemName, FlowAttribute flowAttribute, string controlID, string viewName, DIPropertyType propertyType, Controls.PropertyNames propertyName)
+        public void SetCalloutPropertySource(string dataitemName, FlowAttribute flowAttribute, string controlID, string viewName, DIPropertyType propertyType, Web.Controls.PropertyNames propertyName)
         {
             string traceMessage = string.Empty;
             try
@@ -1171,7 +1171,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        public void SetCalloutLayoutPropertySource(string dataitemName, FlowAttribute flowAttribute, string layoutControlID, DIPropertyType propertyType, Controls.PropertyNames propertyName)
+        public void SetCalloutLayoutPropertySource(string dataitemName, FlowAttribute flowAttribute, string layoutControlID, DIPropertyType propertyType, Web.Controls.PropertyNames propertyName)
         {
             string traceMessage = string.Empty;
             try
@@ -1191,7 +1191,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        public void SetCalloutTabPropertySource(string dataitemName, FlowAttribute flowAttribute, string tabControlID, DIPropertyType propertyType, Controls.PropertyNames propertyName)
+        public void SetCalloutTabPropertySource(string dataitemName, FlowAttribute flowAttribute, string tabControlID, DIPropertyType propertyType, Web.Controls.PropertyNames propertyName)
         {
             string traceMessage = string.Empty;
             try

@@ -16,7 +16,6 @@ using Norvano.VW.RT.AsyncResult;
 using Norvano.VW.RT.Web.Controls;
 using Norvano.VW.RT.Web.UIMetaData;
 using Norvano.VW.RT.Web.Utility;
-using Norvano.VW.RT.State.Utilities;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Core;
 

@@ -20,7 +20,6 @@ using Norvano.VW.RT.Web.Core.VWException;
 using Norvano.VW.RT.Web.UIMetaDataTypes;
 
 using com.norvano.vw.tp;
-using WebConfig;
 using Norvano.VW.RT.Expression;
 
 #endregion

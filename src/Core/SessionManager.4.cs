@@ -4,24 +4,14 @@ using Norvano.VW.RT.State;
 using Norvano.VW.RT.AsyncResult;
 using System.IO.Compression;
 using com.norvano.vw.config;
-using com.norvano.vw.properties;
 using Norvano.VW.RT.Web.Utility;
-using Norvano.VW.RT.UIMetaData;
-using Norvano.VW.RT.UIMetaDataTypes;
-using Norvano.VW.RT.Web.Util;
-using WebConfig;
 using Norvano.VW.RT.Portlet;
 using System.Web;
 using System.Security.Cryptography;
-using Norvano.VW.RT.Web.Core.Jobs;
-using Norvano.VW.RT.Web.UMP.DataContract;
 using System.Linq;
 
 #region Norvano namespaces
-using Norvano.VW.RT.Services;
-using com.norvano.ServiceClient;
 using System.Web.UI.WebControls;
-using Norvano.VW.RT.Client;
 #endregion
 
 namespace Norvano.VW.RT.Web.Core

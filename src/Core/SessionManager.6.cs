@@ -8,7 +8,6 @@ using Norvano.VW.RT.Portlet;
 using Norvano.VW.RT.IClientCommunicator;
 using Norvano.VW.RT.State;
 using Norvano.VW.RT.Web.TaskCallout;
-using Norvano.VW.RT.VirtualWorksRT;
 namespace Norvano.VW.RT.Web.Core
 {
 	public partial class SessionManager
@@ -510,7 +509,7 @@ namespace Norvano.VW.RT.Web.Core
 		/// The members in this region have empty bodies or return fixed values: level 0 and null
 		/// documents.
 		/// </summary>
-		public void Trace(bool bTraceON)
+		void ITrace.Trace(bool bTraceON)
 		{
 		}
 

@@ -14,8 +14,6 @@ using Norvano.VW.RT.Web.TaskCallout;
 using Norvano.VW.RT.State;
 using System.Web;
 using System.Configuration;
-using WebConfig;
-using Customizations.CSR;
 using System.Data.SqlClient;
 using Norvano.VW.RT.Expression;
 using System.Data.Common;

@@ -12,22 +12,14 @@ namespace Norvano.VW.RT.Web.Core
     using System.Xml.XPath;
     using System.Diagnostics;
 
-    using Norvano.VW.RT.Web.Config;
-    using Norvano.VW.RT.Web.DataPage;
     using Norvano.VW.RT.Web.Controls;
-    using Norvano.VW.RT.Web.FMAdapter;
-    using Norvano.VW.RT.Web.StateManager;
     using Norvano.VW.RT.Web.UIMetaData;
-    using Norvano.VW.RT.Web.Wrappers.Logger;
 
-    using Norvano.VW.RT.Web.Security;
     using System.Resources;
     using System.Linq;
 
-    using RSys;
     using System.Xml.Serialization;
     using Norvano.VW.RT.State;
-    using Norvano.VW.RT.Configurator.ClientApplication;
     using Norvano.VW.RT.Web.UIMetaDataTypes;
     using System.Configuration;
 

@@ -44,7 +44,8 @@ namespace Norvano.VW.RT.Web.Core
     public enum TransferDirection
     {
         transferIn,
-        transferOut
+        transferOut,
+        enForward = transferIn
     }
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using Norvano.VW.RT.Web.Managers;
 using Norvano.VW.RT.Web.Utility;
 using VWException = Norvano.VW.RT.Web.Core.VWException;
 using DocumentFormat.OpenXml.Spreadsheet;
@@ -8,8 +7,6 @@ using DocumentFormat.OpenXml.Packaging;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Controls.Data;
 using Norvano.VW.RT.Web.Controls;
-using Norvano.VW.RT.Web.VWException;
-using Norvano.VW.RT.Web.Controls.Grid;
 using System.Web;
 using System.Linq.Expressions;
 namespace Norvano.VW.RT.Web.Core.DataTransformation

@@ -2,7 +2,6 @@ namespace Norvano.VW.RT.Web.iRule.Engine.ControlStatements
 {
     using System;
     using Norvano.VW.RT.Web.Controls;
-    using Norvano.VW.RT.Web.iRule.Engine.Util;
 
     /// <summary>
     /// Class TabControlStatement. Used to build a control statement,which represents how a tab behaves

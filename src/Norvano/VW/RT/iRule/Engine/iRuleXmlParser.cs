@@ -6,8 +6,6 @@ using Norvano.VW.RT.State;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Utility;
 using Norvano.VW.RT.Web.Core;
-using Norvano.VW.RT.Web.BizComp;
-using Norvano.VW.RT.Web.BizFramework;
 using System.Xml.Linq;
 using Norvano.VW.RT.Web.iRule.Engine.ControlStatements;
 using System.Xml;
