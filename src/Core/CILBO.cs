@@ -648,9 +648,8 @@ namespace Norvano.VW.RT.Web.Core
                         {
                             string sCtrlName = sCtrlsInfo[iNameCount];
 
-                            // iPgIdx and iCtrlIdx are passed by ref and carried from one control
-                            // to the next, so the lookup receives the position left by the
-                            // previous control.
+                            // The lookup gives back the control's page and position in iPgIdx
+                            // and iCtrlIdx.
                             ControlAttributes oCtrlAttrs = _UI.GetControlDetails(sCtrlName, out iPgIdx, out iCtrlIdx);
                             switch (oCtrlAttrs.ControlType)
                             {

@@ -49,7 +49,7 @@ namespace Norvano.VW.RT.Web.IEDK
                 return false;
             }
 
-            XElement root = XDocument.Load(path).Root;
+            XElement root = XDocument.Parse(File.ReadAllText(path)).Root;
             _context = new ILBOContext
             {
                 ComponentName = Text(root, "component", componentName),
