@@ -71,7 +71,7 @@ namespace Norvano.VW.RT.Web.Controls
 			set
 			{
 				TraceLogger.WriteInfo(TraceLogger.ILGroupSwitch, _traceCategory,string.Format("Setting Render Type \"{0}\" over \"{1}\"", value,_renderType));
-				if (_renderType == RenderType.renderNone)
+				if (_renderType == RenderType.renderInitial)
 				{
 					return;
 				}

@@ -36,8 +36,8 @@ namespace Norvano.VW.RT.Web.Tests
             {
                 WorkingDirectory = Root, UseShellExecute = false, RedirectStandardOutput = true
             };
-            start.EnvironmentVariables["PORT"] = "18080";
-            start.EnvironmentVariables["FASTCGI_PORT"] = "19000";
+            start.EnvironmentVariables["PORT"] = Environment.GetEnvironmentVariable("TEST_PORT") ?? "18080";
+            start.EnvironmentVariables["FASTCGI_PORT"] = Environment.GetEnvironmentVariable("TEST_FASTCGI_PORT") ?? "19000";
             start.EnvironmentVariables["RUN"] = Path.Combine(Root, "run", "test");
             using (Process process = Process.Start(start))
             {
