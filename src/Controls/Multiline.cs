@@ -410,7 +410,7 @@ namespace Norvano.VW.RT.Web.Controls
                 // SetControlValue and GetControlValue therefore skips it until something sets it
                 // again.
                 this.SetContextValue("POST_CURRENTROW", "0");
-                if (renderType == RenderType.renderNone || renderType == RenderType.renderModified)
+                if (renderType == RenderType.renderComplete || renderType == RenderType.renderModified)
                 {
                     _renderType = RenderType.renderNone;
                     // A third of the page acts as a scroll margin. For example, with 30 visible
@@ -478,7 +478,7 @@ namespace Norvano.VW.RT.Web.Controls
                     // The control type and the initializable check apply only to full and export
                     // renders. A non-initializable grid still gets its "c" element and control
                     // properties, but no rows.
-                    if (renderType == RenderType.renderNone || renderType == RenderType.renderForExport)
+                    if (renderType == RenderType.renderComplete || renderType == RenderType.renderForExport)
                     {
                         controlElt.SetAttribute("ct", _controlType);
                         if (_dataModel.Initializable != true)
@@ -490,7 +490,7 @@ namespace Norvano.VW.RT.Web.Controls
 
                     if (_dataModel.Renderable != true)
                     {
-                        if (renderType == RenderType.renderNone)
+                        if (renderType == RenderType.renderComplete)
                         {
                             // A grid that is not renderable is still written for a full render.
                             // Its rows are emitted with no cells, because RenderRowInstance
@@ -527,7 +527,7 @@ namespace Norvano.VW.RT.Web.Controls
                     this._dataModel.ClearRowSelection();
                 }
 
-                if (renderType == RenderType.renderNone)
+                if (renderType == RenderType.renderComplete)
                 {
                     controlElt.SetAttribute("idr", _rowImgInstance.Count.ToString());
                     XmlElement controlAttributes = _ownerDoc.CreateElement("md");
@@ -1533,14 +1533,10 @@ namespace Norvano.VW.RT.Web.Controls
                     _dataModel.AddDeletedInstance(instance - 1);
                 }
 
-                if ((_rowImgInstance.Count > 0) && (_rowImgInstance.Count < instance) && (_rowImgInstance[(int)(instance - 1)].GetCellViewData("ImageIndex") != null))
+                // While a filter is active, the row also leaves the snapshot at its 1-based ImageIndex.
+                if ((_rowImgInstance.Count > 0) && !string.IsNullOrEmpty(_dataModel.GetCellViewData(instance - 1, "ImageIndex").Value))
                 {
-                    int count = _rowImgInstance.Count;
-                    for (int i = Convert.ToInt32(_rowImgInstance[(int)(instance - 1)].GetViewValue("ImageIndex")); i <= count - 1; i++)
-                    {
-                        _rowImgInstance[i - 1] = _rowImgInstance[i];
-                    }
-                    _rowImgInstance.RemoveAt(count - 1);
+                    _rowImgInstance.RemoveAt(Convert.ToInt32(_dataModel.GetCellViewData(instance - 1, "ImageIndex").Value) - 1);
                 }
 
                 // Every ImageIndex from the deleted row onward is decreased by 1, so those indexes
@@ -1550,7 +1546,7 @@ namespace Norvano.VW.RT.Web.Controls
                 {
                     if (_dataModel.GetCellViewData(i, "ImageIndex") != null && !string.IsNullOrEmpty(_dataModel.GetCellViewData(i, "ImageIndex").Value))
                     {
-                        _dataModel.SetViewData(i, "ImageIndex", (Convert.ToInt32(_dataModel.GetCellViewData(i, "ImageIndex").Value) - 1).ToString());
+                        _dataModel.GetCellViewData(i, "ImageIndex").Value = (Convert.ToInt32(_dataModel.GetCellViewData(i, "ImageIndex").Value) - 1).ToString();
                     }
                 }
 
@@ -2763,6 +2759,7 @@ namespace Norvano.VW.RT.Web.Controls
 
                 for (int _instIndex = 0; _instIndex < _rowImgInstance.Count; _instIndex++)
                 {
+                    _boolCond = true;
                     for (int _loop = 0; _loop < _filterCount; _loop++)
                     {
                         // A filter with an empty value is skipped. All other filters must pass
@@ -2843,7 +2840,7 @@ namespace Norvano.VW.RT.Web.Controls
                         _dataModel.AddNewInstance(_rowImgInstance[_instIndex]);
                         // ImageIndex is set to the 1-based position of the row in the snapshot.
                         // DeleteARow later adjusts it.
-                        _dataModel.SetViewData(_imgIndex, "ImageIndex", (_instIndex + 1).ToString());
+                        _dataModel.GetCellViewData(_imgIndex, "ImageIndex").Value = (_instIndex + 1).ToString();
                         _dataModel.SelectRow(_instIndex + 1, true);
                     }
                 }
@@ -2956,11 +2953,11 @@ namespace Norvano.VW.RT.Web.Controls
                 _traceParameters = String.Format("InsertRowsInImageGridData()");
                 TraceLogger.Write(TraceLogger.ILMLSwitch, _traceCategory, _traceParameters);
                 int _lastRowIndex = Convert.ToInt32(_dataModel.GetNoOfInstances()) - 1;
-                // Only a newly inserted last row is added to the snapshot. Its ImageIndex is the
-                // snapshot size taken before the row is added.
+                // Only a newly inserted last row is added to the snapshot. Its ImageIndex is its
+                // 1-based position there.
                 if (_dataModel.GetModeFlag(_lastRowIndex) == "I")
                 {
-                    _dataModel.SetViewData(_lastRowIndex, "ImageIndex", _rowImgInstance.Count.ToString());
+                    _dataModel.GetCellViewData(_lastRowIndex, "ImageIndex").Value = (_rowImgInstance.Count + 1).ToString();
                     _dataModel.SelectRow(_rowImgInstance.Count, true);
                     _rowImgInstance.Add(_dataModel.GetInstanceData(_lastRowIndex));
                 }

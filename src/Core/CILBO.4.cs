@@ -53,14 +53,13 @@ namespace Norvano.VW.RT.Web.Core
                 methodName = "EndPreProcess3(IAsyncResult)";
                 TraceLogger.Write(TraceLogger.ILActSwitch, _traceCategory, methodName);
 
-                // EndExecuteService is called again in the return statement below. It also runs
-                // PostServiceProcess for user tasks.
-                if (EndExecuteService(ar))
+                bool status = EndExecuteService(ar);
+                if (status)
                 {
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("3rd stage of Pre Processing Completed Succussfully for ServiceName:\"{0}\" ...", _behavioralAttribs.FetchService));
                 }
 
-                return EndExecuteService(ar);
+                return status;
             }
             catch (Exception ex)
             {

@@ -538,13 +538,13 @@ namespace Norvano.VW.RT.Web.Core
             // Messages left over from the previous request are cleared before any task can add new
             // ones.
             this.ClearMessages();
-            // The trail-bar index must be set before GetScreenObject, because it picks which
-            // screen in the window trail is addressed.
-            this.SetILBORequestIndex();
-
             // Window names are stored in upper case (invariant culture), so lookups do not depend
             // on the case the client sends.
             _windowModel.WindowName = reqParams.WindowName.ToUpperInvariant();
+
+            // The trail-bar index must be set before GetScreenObject, because it picks which
+            // screen in the window trail is addressed.
+            this.SetILBORequestIndex();
 
             switch (reqParams.EventName)
             {

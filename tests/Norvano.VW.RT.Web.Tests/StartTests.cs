@@ -28,8 +28,8 @@ namespace Norvano.VW.RT.Web.Tests
         public void ListsThePermittedActivities()
         {
             XDocument list = new Browser(_site).SignedIn().Get("op=activities");
-            XElement activity = list.Root.Element("component").Element("activity");
-            Assert.Equal("sampleact", (string)activity.Attribute("name"));
+            XElement activity = list.Root.Descendants("activity").Single(a => (string)a.Attribute("name") == "sampleact");
+            Assert.Equal("SAMPLE", (string)activity.Parent.Attribute("name"));
             Assert.Equal("sampleilbo", (string)activity.Attribute("ilbo"));
         }
 
