@@ -16,6 +16,7 @@ if [ "${1:-}" = stop ]; then stop; exit 0; fi
 stop
 mkdir -p "$RUN"
 dotnet build src/Norvano.VW.RT.Web.csproj -nologo -v q -o "$SITE/bin" > "$RUN/build.log" || { cat "$RUN/build.log"; exit 1; }
+for p in stubs/PlugIns/*/*.csproj; do dotnet build "$p" -nologo -v q -o "$SITE/bin" >> "$RUN/build.log" || { cat "$RUN/build.log"; exit 1; }; done
 sed -e "s#RUN#$RUN#g" -e "s#SITE#$SITE#g" -e "s#FASTCGI_PORT#$FASTCGI_PORT#g" -e "s#PORT#$PORT#g" > "$RUN/nginx.conf" <<'CONF'
 worker_processes 1;
 daemon off;

@@ -105,14 +105,15 @@ namespace Norvano.VW.RT.Web.Core
         }
 
         /// <summary>
-        /// Reuses a cached screen when one exists; ilboIndex is not used, so one screen is kept per
-        /// code.
+        /// Reuses the cached screen of this code and index when one exists, so every copy of a
+        /// code has its own screen.
         /// </summary>
         public virtual IILBO GetILBOEx(string ilboCode, long ilboIndex)
         {
-            if (mapILBO.ContainsKey(ilboCode))
+            string key = ilboCode + "~" + ilboIndex;
+            if (mapILBO.ContainsKey(key))
             {
-                return mapILBO[ilboCode];
+                return mapILBO[key];
             }
             else
             {
@@ -121,8 +122,8 @@ namespace Norvano.VW.RT.Web.Core
                 if (objILBO.iEDKILBOInitialize(_componentName, _activityName, ilboCode))
                 {
                     objILBO.SetContextValue("ICT_iEDKSCREEN", "true");
-                    mapILBO[ilboCode] = objILBO;
-                    return mapILBO[ilboCode];
+                    mapILBO[key] = objILBO;
+                    return mapILBO[key];
                 }
                 else
                 {
@@ -136,10 +137,11 @@ namespace Norvano.VW.RT.Web.Core
         /// </summary>
         public virtual void DisposeILBOEx(string ilboCode, long ilboIndex)
         {
-            if (mapILBO.ContainsKey(ilboCode))
+            string key = ilboCode + "~" + ilboIndex;
+            if (mapILBO.ContainsKey(key))
             {
-                mapILBO[ilboCode].Dispose();
-                mapILBO.Remove(ilboCode);
+                mapILBO[key].Dispose();
+                mapILBO.Remove(key);
             }
             else
             {

@@ -31,8 +31,8 @@ namespace Norvano.VW.RT.Web.Core {
          private ArrayList m_vectILBOs = new ArrayList ();
          private Hashtable m_mapActivities = new Hashtable ();
          /// <summary>
-         /// Extension-kit activities by name, filled by GetEDKScreenObject. Disposal uses this map
-         /// for screens whose ICT_EDKSCREEN flag is TRUE.
+         /// Extension-kit activities by name, filled by GetEDKScreenObject and by type 1 launches.
+         /// Disposal uses this map for screens whose ICT_EDKSCREEN flag is TRUE.
          /// </summary>
          private Hashtable m_mapEDKActivities = new Hashtable ();
          /// <summary>
@@ -144,7 +144,7 @@ namespace Norvano.VW.RT.Web.Core {
                     // Type 1 loads the extension-kit activity from the RVWEDK assembly by name.
                     // SetLaunchContext is found by reflection and called only if that type has it.
                     tObject = Activator.CreateInstance("RVWEDK", "RVWEDK.CActivity");
-                    m_mapActivities[activityName] = tObject.Unwrap();
+                    m_mapActivities[activityName] = m_mapEDKActivities[activityName] = tObject.Unwrap();
 
                     Type tMappActivity = m_mapActivities[activityName].GetType();
                     System.Reflection.MethodInfo minfo = tMappActivity.GetMethod("SetLaunchContext");
@@ -511,7 +511,7 @@ namespace Norvano.VW.RT.Web.Core {
                {
                    // Unlike GetScreenObject, type 1 here does not need a component name.
                    tObject = Activator.CreateInstance("RVWEDK", "RVWEDK.CActivity");
-                   m_mapActivities[activityName] = tObject.Unwrap();
+                   m_mapActivities[activityName] = m_mapEDKActivities[activityName] = tObject.Unwrap();
 
                    Type tMappActivity = m_mapActivities[activityName].GetType();
 		            System.Reflection.MethodInfo minfo= tMappActivity.GetMethod("SetLaunchContext");

@@ -8,7 +8,10 @@ namespace Norvano.VW.RT.Web.Core
     using System.Web;
     using System.Web.SessionState;
     using System.Xml;
+    using com.norvano.vw.config;
     using Norvano.VW.RT.Communicator;
+    using Norvano.VW.RT.Web.Controls;
+    using Norvano.VW.RT.Web.Core.DataTransformation;
 
     #endregion
 
@@ -59,6 +62,13 @@ namespace Norvano.VW.RT.Web.Core
                 case "activities":
                     answer = ListActivities(sessionManager);
                     break;
+                case "export":
+                case "import":
+                    if (!sessionManager.IsUserAuthenticated())
+                        throw new HttpException(403, "Sign in first.");
+                    if ((answer = ExchangeGrid(sessionManager, context)) == null)
+                        return;
+                    break;
                 default:
                     if (!sessionManager.IsUserAuthenticated())
                         throw new HttpException(403, "Sign in first.");
@@ -87,6 +97,10 @@ namespace Norvano.VW.RT.Web.Core
             reqParams.EventDetails = request["details"] ?? string.Empty;
             reqParams.RoleName = request["role"];
             reqParams.OuID = request["ou"];
+            // A custom launch takes its plug-in from the session under "details": the plug-in
+            // assembly of that name, type "<details>.CustomLaunch".
+            if (reqParams.EventName == "tskstdcustomlaunch")
+                HttpContext.Current.Session[reqParams.EventDetails] = Activator.CreateInstance(reqParams.EventDetails, reqParams.EventDetails + ".CustomLaunch").Unwrap();
 
             if (reqParams.EventName == "tskstdclosewindow" || reqParams.EventName.StartsWith("tsksys"))
                 return sessionManager.ProcessRTRequest(reqParams);
@@ -94,6 +108,40 @@ namespace Norvano.VW.RT.Web.Core
             IAsyncResult ar = sessionManager.BeginProcessRequest(reqParams, null, null);
             ar.AsyncWaitHandle.WaitOne();
             return sessionManager.EndProcessRequest(ar);
+        }
+
+        /// <summary>
+        /// op=export writes the grid named by control as an .xlsm built from ~/Template/GridExportD1.xlsm
+        /// (the body is &lt;trqi&gt;&lt;vi df="true|false"&gt; with a &lt;vw n c w dt/&gt; per column the
+        /// client shows) and answers null; op=import reads the .xlsm posted as the body into the grid
+        /// and answers &lt;import ok msg&gt; holding the grid. With appSettings ExpImpAuthentication "1"
+        /// each needs the screen's grid export (first) or import (second) flag from the server.
+        /// </summary>
+        private static XmlDocument ExchangeGrid(SessionManager sessionManager, HttpContext context)
+        {
+            NameValueCollection request = context.Request.QueryString;
+            bool export = request["op"] == "export";
+            IILBO ilbo = sessionManager.GetObjectBroker().GetScreenObject(request["act"], request["ilbo"]);
+            IGridControl grid = (IGridControl)ilbo.GetControl(request["control"]);
+            if (new Cwebconfig().GetAppSettings("ExpImpAuthentication") == "1" && ((ISecurityBroker)new ServiceExecutor()).IsILBOGridImpExpAuthorized(
+                (string)ilbo.GetContextValue("ICT_COMPONENTNAME"), request["act"], request["ilbo"], (string)ilbo.GetContextValue("ICT_LAUNCHINGOU"), request["control"])[export ? 0 : 1] != 'Y')
+                throw new HttpException(403, (export ? "Export" : "Import") + " of this grid is not permitted.");
+            if (export)
+            {
+                context.Response.ContentType = "application/vnd.ms-excel.sheet.macroEnabled.12";
+                using (ExportExcel excel = new ExportExcel(request["control"], grid, new StreamReader(context.Request.InputStream).ReadToEnd(), request["act"], request["ilbo"]))
+                    excel.TransformData().WriteTo(context.Response.OutputStream);
+                return null;
+            }
+            XmlDocument answer = new XmlDocument();
+            XmlElement import = answer.CreateElement("import");
+            answer.AppendChild(import);
+            string message;
+            using (ImportExcel excel = new ImportExcel())
+                import.SetAttribute("ok", excel.ImportData(request["control"], context.Request.InputStream, grid, out message) ? "1" : "0");
+            import.SetAttribute("msg", message);
+            grid.RenderAsXML(RenderType.renderComplete, import);
+            return answer;
         }
 
         private static XmlDocument SignIn(SessionManager sessionManager, string user, string password)
