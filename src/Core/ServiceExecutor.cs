@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
+using System.Security;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -299,7 +300,7 @@ namespace Norvano.VW.RT.Web.Core
                 traceMessage = string.Format("SetServiceAttributes(zipped={0}, reporting={1}, cacheServiceTD={2})", zipped, reporting, cacheServiceTD);
                 TraceLogger.Write(TraceLogger.ILSESwitch, _traceCategory, traceMessage);
                 m_serviceAttributes.ZipIt = zipped;
-                m_serviceAttributes.ReportingService = false;
+                m_serviceAttributes.ReportingService = reporting;
                 if (m_serviceAttributes.ReportingService)
                 {
                     m_serviceAttributes.ZipIt = true;
@@ -1231,8 +1232,8 @@ namespace Norvano.VW.RT.Web.Core
                 string szTemp = string.Empty;
 
                 szTemp = szToAddress;
-                string appBasePath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase);
-                szMailFilePath = appBasePath.Substring(6, appBasePath.LastIndexOf(@"\") - 6) + @"\ilrt";
+                string appBasePath = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
+                szMailFilePath = System.IO.Path.GetDirectoryName(appBasePath) + @"\ilrt";
                 if (System.IO.File.Exists(szMailFilePath + "/RT_ServiceMail.xml"))
                 {
                     try
@@ -1463,7 +1464,7 @@ namespace Norvano.VW.RT.Web.Core
                 // children of the "to" element.
                 if (szToCCAddress != "")
                 {
-                    szMailCCAddress = "<cc id=\"" + szToCCAddress + "\"/>";
+                    szMailCCAddress = "<cc id=\"" + SecurityElement.Escape(szToCCAddress) + "\"/>";
                 }
 
                 XmlElement objToListElem;
@@ -1474,12 +1475,12 @@ namespace Norvano.VW.RT.Web.Core
                 {
                     if (objToListElem.GetAttribute("ccid") != null && objToListElem.GetAttribute("ccid") != "")
                     {
-                        szMailCCAddress = szMailCCAddress + "<cc id=\"" + objToListElem.GetAttribute("ccid") + "\"/>";
+                        szMailCCAddress = szMailCCAddress + "<cc id=\"" + SecurityElement.Escape(objToListElem.GetAttribute("ccid")) + "\"/>";
                     }
 
                     if (objToListElem.GetAttribute("bccid") != null && objToListElem.GetAttribute("bccid") != "")
                     {
-                        szMailBCCAddress = szMailBCCAddress + "<bcc id=\"" + objToListElem.GetAttribute("bccid") + "\"/>";
+                        szMailBCCAddress = szMailBCCAddress + "<bcc id=\"" + SecurityElement.Escape(objToListElem.GetAttribute("bccid")) + "\"/>";
                     }
                     objToListElem = (XmlElement)objToListElem.NextSibling;
                 }
@@ -1487,16 +1488,16 @@ namespace Norvano.VW.RT.Web.Core
                 szSubject = objXmlMailDetailsElem.SelectSingleNode("subject").InnerText;
                 szBody = objXmlMailDetailsElem.SelectSingleNode("body").InnerText;
 
-                szSendMailChain = "<servicemail mailtype=\"" + szMailType + "\" servername=\"" + szClient + "\" mailfile=\"" + szMailFile + "\" password=\"" + szPassword + "\">";
+                szSendMailChain = "<servicemail mailtype=\"" + SecurityElement.Escape(szMailType) + "\" servername=\"" + SecurityElement.Escape(szClient) + "\" mailfile=\"" + SecurityElement.Escape(szMailFile) + "\" password=\"" + SecurityElement.Escape(szPassword) + "\">";
 
-                szSendMailChain = szSendMailChain + "<from id=\"" + szMailFromAddress + "\" name=\"" + szMailFromName + "\"/>";
+                szSendMailChain = szSendMailChain + "<from id=\"" + SecurityElement.Escape(szMailFromAddress) + "\" name=\"" + SecurityElement.Escape(szMailFromName) + "\"/>";
 
-                szSendMailChain = szSendMailChain + "<to id=\"" + szToAddress + "\" name=\"" + szToDispName + "\">";
+                szSendMailChain = szSendMailChain + "<to id=\"" + SecurityElement.Escape(szToAddress) + "\" name=\"" + SecurityElement.Escape(szToDispName) + "\">";
                 szSendMailChain = szSendMailChain + "<ccid>" + szMailCCAddress + "</ccid>";
                 szSendMailChain = szSendMailChain + "<bccid>" + szMailBCCAddress + "</bccid>";
                 szSendMailChain = szSendMailChain + "</to>";
-                szSendMailChain = szSendMailChain + "<subject>" + szSubject + "</subject>";
-                szSendMailChain = szSendMailChain + "<body>" + szBody + "</body>";
+                szSendMailChain = szSendMailChain + "<subject>" + SecurityElement.Escape(szSubject) + "</subject>";
+                szSendMailChain = szSendMailChain + "<body>" + SecurityElement.Escape(szBody) + "</body>";
 
                 szSendMailChain = szSendMailChain + "</servicemail>";
 
@@ -2031,8 +2032,7 @@ namespace Norvano.VW.RT.Web.Core
                 TraceLogger.Write(TraceLogger.ILSESwitch, _traceCategory, traceMessage);
 
                 // Only a txnoutcome of "105" marks success; any other value marks failure. Reset
-                // does not clear m_bTranSucceeded, so it changes only when a parsed reply carries
-                // txnoutcome.
+                // clears m_bTranSucceeded, so a reply without txnoutcome counts as failed.
                 if (sContextName == "txnoutcome")
                 {
                     if (sContextValue == "105")
@@ -2967,6 +2967,9 @@ namespace Norvano.VW.RT.Web.Core
                 m_htILBOs.Clear();
                 m_alViewsTobeSynchronised.Clear();
                 m_alMultilinesMappedToINSeg.Clear();
+                m_bTranSucceeded = false;
+                m_sOutTD = null;
+                outMTDInBytes = null;
 
                 //Disable Service Attribute Details
                 m_serviceAttributes.ZipIt = false;

@@ -243,8 +243,14 @@ namespace Norvano.VW.RT.Web.Core
             try
             {
                 // Year, hour, minute and second come from TimeOfDay, and month and day come from
-                // the transition itself.
-                return CalculateDateTime(vwTransitionTime.TimeOfDay.Year, vwTransitionTime.Month, vwTransitionTime.Week, vwTransitionTime.Day, vwTransitionTime.TimeOfDay.Hour, vwTransitionTime.TimeOfDay.Minute, vwTransitionTime.TimeOfDay.Second);
+                // the transition itself. With Day 1 (or less) and Week 1-5 the rule floats: the
+                // Week-th DayOfWeek of the month, week 5 being the last (as the framework's rules).
+                VWTimeZoneInfo.VWTransitionTime t = vwTransitionTime;
+                if (t.Day > 1 || t.Week < 1)
+                    return CalculateDateTime(t.TimeOfDay.Year, t.Month, t.Week, t.Day, t.TimeOfDay.Hour, t.TimeOfDay.Minute, t.TimeOfDay.Second);
+                DateTime first = CalculateDateTime(t.TimeOfDay.Year, t.Month, t.Week, 1, t.TimeOfDay.Hour, t.TimeOfDay.Minute, t.TimeOfDay.Second);
+                DateTime date = first.AddDays(((int)t.DayOfWeek - (int)first.DayOfWeek + 7) % 7 + 7 * (t.Week - 1));
+                return date.Month == t.Month ? date : date.AddDays(-7);
             }
             catch (Exception exception)
             {
