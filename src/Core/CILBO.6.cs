@@ -766,9 +766,7 @@ namespace Norvano.VW.RT.Web.Core
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, "Rendering Context Switch Data to Client.");
                     XmlDocument screenInfoDoc = nodeScreenInfo.OwnerDocument;
                     XmlElement elementControlInfoTag = GetControlInfoElement(screenInfoDoc, nodeScreenInfo);
-                    // Only the business-unit and role combos are rendered into the screen's
-                    // control info here; the language combo is filled but not rendered in this
-                    // method.
+                    _ctxtswlanguage.RenderAsXML(RenderType.renderComplete, elementControlInfoTag);
                     _ctxtswouinstance.RenderAsXML(RenderType.renderComplete, elementControlInfoTag);
                     _ctxtswrole.RenderAsXML(RenderType.renderComplete, elementControlInfoTag);
                 

@@ -126,9 +126,13 @@ namespace Norvano.VW.RT.Web.Core
                 string wfRoleName = _ctxtswrole.GetControlValue("ctxtswrole");
 
                 ISecurityBroker objSecBroker = new ServiceExecutor();
-                // The security check runs before any context value is written; if it throws, the
-                // launching OU and role keep their previous values.
-                objSecBroker.AssertUserRoleOUActIlbo(LoginUser, wfRole, sws_ouinstid, loginLangId, _activityName, _ilboCode);
+                // The security check runs before any context value is written; if it throws or
+                // refuses, the launching OU and role keep their previous values.
+                if (!objSecBroker.AssertUserRoleOUActIlbo(LoginUser, wfRole, sws_ouinstid, loginLangId, _activityName, _ilboCode))
+                {
+                    SetErrorMessage("CILBO-ACS-12", string.Format("Role \"{0}\" in OU \"{1}\" may not use this screen.", wfRole, sws_ouinstid), 5);
+                    return;
+                }
 
                 SetContextValue("ICT_LAUNCHINGOU", sws_ouinstid);
                 SetContextValue("ICT_LAUNCHINGOUName", wfOuName);

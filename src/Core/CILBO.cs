@@ -391,6 +391,14 @@ namespace Norvano.VW.RT.Web.Core
                                                 break;
                                             }
 
+                                        // Tree and pivot grids share their values with ControlType.
+                                        case CONTROLTYPE.TreeGrid:
+                                        case CONTROLTYPE.PivotGrid:
+                                            {
+                                                ctrlType = (ControlType)enCtrlType;
+                                                break;
+                                            }
+
                                         case CONTROLTYPE.RSCheck:
                                             {
                                                 ctrlType = ControlType.RSCheck;
@@ -667,6 +675,8 @@ namespace Norvano.VW.RT.Web.Core
                                     SetViewAttributes(sCtrlName, oCtrlAttrs.ControlType, iPgIdx, iCtrlIdx, false);
                                     break;
                                 case CONTROLTYPE.RSGrid:
+                                case CONTROLTYPE.TreeGrid:
+                                case CONTROLTYPE.PivotGrid:
                                     SetColumnProperties(sCtrlName, iPgIdx, iCtrlIdx, false);
                                     break;
                                 default:

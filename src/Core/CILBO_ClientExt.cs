@@ -479,8 +479,8 @@ namespace Norvano.VW.RT.Web.Core
                     _isInlineTab = _behavioralAttribs.InlineTab;
                 }
 
-                /* Check For AppStateControl */
-                AppStateControlEx = _behavioralAttribs.AppStateControl;
+                /* Check For AppStateControl (one metadata attribute serves both the modelled and the extension state) */
+                AppStateControl = AppStateControlEx = _behavioralAttribs.AppStateControl;
             }
             catch (Exception ex)
             {
@@ -525,6 +525,12 @@ namespace Norvano.VW.RT.Web.Core
                                     break;
                                 case CONTROLTYPE.Grid:
                                     ctrl = new Norvano.VW.RT.Web.Controls.Multiline();
+                                    break;
+                                case CONTROLTYPE.TreeGrid:
+                                    ctrl = new Norvano.VW.RT.Web.Controls.TreeGrid();
+                                    break;
+                                case CONTROLTYPE.PivotGrid:
+                                    ctrl = new Norvano.VW.RT.Web.Controls.PivotGrid();
                                     break;
                                 case CONTROLTYPE.CheckBox:
                                     ctrl = new Norvano.VW.RT.Web.Controls.Check();
@@ -676,7 +682,7 @@ namespace Norvano.VW.RT.Web.Core
                         SetViewAttributes(cName, cAttributes.ControlType, pageIndex, controlIndex, true);
                         // Base-artifact grids are skipped because CreateControls never adds them
                         // to the extended collection, so indexing it for them would find nothing.
-                        if (cAttributes.ControlType == CONTROLTYPE.Grid && !cAttributes.BaseArtifact)
+                        if ((cAttributes.ControlType == CONTROLTYPE.Grid || cAttributes.ControlType == CONTROLTYPE.TreeGrid || cAttributes.ControlType == CONTROLTYPE.PivotGrid) && !cAttributes.BaseArtifact)
                         {
                             ((IGridControl)_iEDKControls[cName]).SetPageRowCount(cAttributes.RowCount * 3);
                             ((IGridControl)_iEDKControls[cName]).SetVisibleRowCount(cAttributes.RowCount);

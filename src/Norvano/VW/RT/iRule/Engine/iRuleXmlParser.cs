@@ -22,8 +22,7 @@ namespace Norvano.VW.RT.iRule.Engine
     public class iRuleXmlParser
     {
         /// <summary>
-        /// The element whose direct children are the statements to run. An ExecuteGroup statement
-        /// appends the group's statements to this element.
+        /// The element whose direct children are the statements to run.
         /// </summary>
         XElement _elementChild;
         string _traceCategory = "iRuleXmlParser()";
@@ -114,10 +113,8 @@ namespace Norvano.VW.RT.iRule.Engine
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Statement {0} of Type :{1}", step, child.Name.ToString()));
                     switch (child.Name.ToString())
                     {
-                        // The named group is read fresh from the rule file on every call. Its
-                        // statements are appended to this block, the first ExecuteGroup element in
-                        // the block is removed, and the block is then run again through a
-                        // recursive call.
+                        // The named group is read fresh from the rule file on every call and its
+                        // statements run in a nested block on the current row.
                         case "ExecuteGroup":
                             string GroupName = child.Attribute("name").Value;
 
@@ -130,17 +127,9 @@ namespace Norvano.VW.RT.iRule.Engine
                                 // SingleOrDefault throws if two groups share the name, and yields
                                 // null if none matches.
                                 group = groups.SingleOrDefault(elm => elm.Attribute("name").Value == GroupName);
-
-                                _elementChild.Add(group.Elements());
-
-                                // Only the first ExecuteGroup descendant is removed, so a block
-                                // with several ExecuteGroup statements consumes them one per pass.
-                                XElement x = _elementChild.Descendants("ExecuteGroup").Select(node => node).First();
-
-                                x.Remove();
                             }
-                     
-                            ExecuteStatements(reqState);
+                            if (!new iRuleXmlParser(_cILBOControls, group, _instance, _propertySetterType, _fileName).ExecuteStatements(reqState))
+                                return false;
                             break;
 
                         case "Control":
@@ -426,8 +415,8 @@ namespace Norvano.VW.RT.iRule.Engine
 
         /// <summary>
         /// Evaluates the right-hand expression and writes the result into the control for the
-        /// current row. An empty expression is logged and skipped. The raw _instance is passed
-        /// here, without the +1 that the row and cell setters add.
+        /// current row (the zero-based loop row plus one, as for the row and cell setters). An
+        /// empty expression is logged and skipped.
         /// </summary>
         bool ApplyControlValue(IControlStatement contStmt, IControl control)
         {
@@ -448,7 +437,7 @@ namespace Norvano.VW.RT.iRule.Engine
                 // An empty result here means substitution failed (an unknown control or context
                 // item), and that empty string is still written to the control.
                 string value = GetEvalValue(contStmt.RHSExpression);
-                control.SetControlValue(contStmt.LHSViewName, value, _instance);
+                control.SetControlValue(contStmt.LHSViewName, value, _instance + 1);
 
             }
             catch (Exception ex)
@@ -1064,9 +1053,9 @@ namespace Norvano.VW.RT.iRule.Engine
                 // Embedded double quotes are escaped so that they cannot close the quoted literal
                 // built below.
                 value = value.Replace("\"", "&quot;");
-                // Enum.Parse throws for a data type name that is not a ControlDataType member. The
-                // switch below then overwrites the type anyway.
-                data.Datatype = (ControlDataType)Enum.Parse(typeof(ControlDataType), control.GetDataType(viewName));
+                // Enum.Parse throws for a data type name that is not a ControlDataType member (the
+                // views' "date-time" is read as datetime). The switch below then overwrites the type anyway.
+                data.Datatype = (ControlDataType)Enum.Parse(typeof(ControlDataType), control.GetDataType(viewName).Replace("-", ""));
                 switch (control.GetDataType(viewName))
                 {
                    
