@@ -121,7 +121,7 @@ namespace Norvano.VW.RT.Web.Controls
         {
             TraceLogger.WriteInfo(TraceLogger.ILMLSwitch, _traceCategory, string.Format(@"Setting Render Type ""{0}"" over ""{1}""", value, _renderType));
 
-            if (_renderType == RenderType.renderNone) return;
+            if (_renderType == RenderType.renderForExport) return;
 
             _renderType = value;
         }
@@ -263,9 +263,8 @@ namespace Norvano.VW.RT.Web.Controls
     }
 
     /// <summary>
-    /// Writes the control's XML under controlInfoNode. The "c" element is created only for full or
-    /// pivot renders, or when no cell is selected. Other render types rely on an existing "c"
-    /// element, which RenderDrillDownData looks up by name.
+    /// Writes the control's XML under controlInfoNode: its "c" element, which RenderDrillDownData
+    /// looks up by name.
     /// </summary>
     public void RenderAsXML(RenderType renderType, XmlNode controlInfoNode)
     {
@@ -276,19 +275,19 @@ namespace Norvano.VW.RT.Web.Controls
             TraceLogger.Write(TraceLogger.ILMLSwitch, _traceCategory, sMethodName);
             XmlDocument xmlDomDoc = controlInfoNode.OwnerDocument;
             XmlElement controlElt = null, pivotMDNode = null;
-            // With a selected cell and a render type other than renderPivotData or renderNone,
-            // controlElt stays null. Reaching the "pgd" append on that path throws.
-            if (renderType == RenderType.renderPivotData || renderType == RenderType.renderNone || _dataModel.SelectedCell == null)
-            {
-                controlElt = xmlDomDoc.CreateElement("c");
-                controlInfoNode.AppendChild(controlElt);
-                controlElt.SetAttribute("n", _controlName);
-                controlElt.SetAttribute("ct", _controlType);
-            }
+            // An element already written for this control is replaced, so every render type has
+            // the one "c" element that "pgd" and the drill-down "ddd" go under.
+            XmlNode previous = controlInfoNode.SelectSingleNode("c[@n=\"" + _controlName + "\"]");
+            if (previous != null)
+                controlInfoNode.RemoveChild(previous);
+            controlElt = xmlDomDoc.CreateElement("c");
+            controlInfoNode.AppendChild(controlElt);
+            controlElt.SetAttribute("n", _controlName);
+            controlElt.SetAttribute("ct", _controlType);
             
             // View metadata ("md"/"vi") is sent only on the initial full render; later renders
             // send data only.
-            if (renderType == RenderType.renderNone)
+            if (renderType == RenderType.renderComplete)
             {
                 pivotMDNode = xmlDomDoc.CreateElement("md");
                 controlElt.AppendChild(pivotMDNode);
@@ -373,7 +372,7 @@ namespace Norvano.VW.RT.Web.Controls
                 // Render PivotData (Rows, Columns and facts)
                 XmlElement pivotDataNode = xmlDomDoc.CreateElement("pgd");
                 controlElt.AppendChild(pivotDataNode);
-                if ((renderType == RenderType.renderPivotData || renderType == RenderType.renderNone))
+                if ((renderType == RenderType.renderPivotData || renderType == RenderType.renderComplete))
                 {
                     // Aggregates are recomputed on every pivot render, so the facts always reflect
                     // the current rows.
@@ -461,7 +460,7 @@ namespace Norvano.VW.RT.Web.Controls
         bool showErrorMsg = false;
         long visibleSetEndIndex;
 
-        if (renderType == RenderType.renderNone || renderType == RenderType.renderModified)
+        if (renderType == RenderType.renderComplete || renderType == RenderType.renderModified)
         {
             // With 15 rows, range is 5. For example, vsi=12 gives end 17, capped at the instance
             // count. If either end lies inside the current page window, the page start moves to
@@ -505,7 +504,7 @@ namespace Norvano.VW.RT.Web.Controls
 
         // On a first render of a non-initializable control, the visible page is reset to default
         // values and no rows are sent.
-        if (renderType == RenderType.renderNone && _dataModel.Initializable == false)
+        if (renderType == RenderType.renderComplete && _dataModel.Initializable == false)
         {
             ResetControlValue();
             return;
@@ -515,7 +514,7 @@ namespace Norvano.VW.RT.Web.Controls
         // suppressed (showErrorMsg). On a modified render it resets the page values instead.
         if (_dataModel.Renderable == false)
         {
-            if (renderType == RenderType.renderNone)
+            if (renderType == RenderType.renderComplete)
             {
                 showErrorMsg = true;
             }

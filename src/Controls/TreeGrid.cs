@@ -124,7 +124,7 @@ namespace Norvano.VW.RT.Web.Controls
             {
                 traceInfo = string.Format("SetRowProperty(setterType={0}, propertyName={1}, value={2}, instance={3})", setter, propertyName, value, instance.ToString());
                 System.Diagnostics.Trace.WriteLineIf(m_ILTraceSwitch.TraceInfo, traceInfo, _traceCategory);
-                _dataModel.SetRowProperty(setter, propertyName, value, instance);
+                _dataModel.SetRowProperty(setter, propertyName, value, instance - 1);
             }
             catch (Exception exception)
             {
@@ -140,7 +140,7 @@ namespace Norvano.VW.RT.Web.Controls
             {
                 traceInfo = string.Format("SetColumnProperty(setterType={0}, propertyName={1}, value={2}, viewName={3}, instance={4})", setter, propertyName, value, viewName, instance.ToString());
                 System.Diagnostics.Trace.WriteLineIf(m_ILTraceSwitch.TraceInfo, traceInfo, _traceCategory);
-                _dataModel.SetCellProperty(setter, propertyName, value, viewName, instance);
+                _dataModel.SetCellProperty(setter, propertyName, value, viewName, instance - 1);
             }
             catch (Exception exception)
             {
@@ -527,7 +527,7 @@ namespace Norvano.VW.RT.Web.Controls
         }
 
         /// <summary>
-        /// Writes this control's "c" element under controlInfoNode. renderNone writes metadata and
+        /// Writes this control's "c" element under controlInfoNode. renderComplete writes metadata and
         /// all instance data. renderModified writes instance data only. renderListItems skips the
         /// header element. The page window is recentred before rendering on export and on modified
         /// renders.
@@ -622,7 +622,7 @@ namespace Norvano.VW.RT.Web.Controls
                     controlElement.SetAttribute("b", this.BufferedRows ? "1" : "0");
                     _dataModel.AddControlPropertiesToXml(controlElement, renderType);
 
-                    if (renderType == RenderType.renderNone)
+                    if (renderType == RenderType.renderComplete)
                     {
                         controlElement.SetAttribute("ct", _controlType);
                         // An uninitializable grid on a full render keeps only its header
@@ -638,7 +638,7 @@ namespace Norvano.VW.RT.Web.Controls
                     // flagged "sv" = "n" and no cells. A modified render sends nothing more.
                     if (!_dataModel.Renderable)
                     {
-                        if (renderType == RenderType.renderNone)
+                        if (renderType == RenderType.renderComplete)
                         {
                             isGridHidden = true;
                         }
@@ -677,7 +677,7 @@ namespace Norvano.VW.RT.Web.Controls
 
                 #region "MetaData"
                 string displayvalue;
-                if (renderType == RenderType.renderNone)
+                if (renderType == RenderType.renderComplete)
                 {
                     System.Diagnostics.Trace.WriteLineIf(m_ILTraceSwitch.TraceInfo, "Creating metadata node", _traceCategory);
                     XmlElement metaElem = controlInfoNode.OwnerDocument.CreateElement("md");
@@ -781,7 +781,7 @@ namespace Norvano.VW.RT.Web.Controls
 
                 #region "InstanceData"
 
-                if (renderType == RenderType.renderNone || renderType == RenderType.renderModified)
+                if (renderType == RenderType.renderComplete || renderType == RenderType.renderModified)
                 {
                     System.Diagnostics.Trace.WriteLineIf(m_ILTraceSwitch.TraceInfo, "Start Creating Instance data ", _traceCategory);
 
