@@ -201,6 +201,10 @@ namespace Norvano.VW.RT.Web.Tests
             Assert.Equal("1", (string)imported.Attribute("ok"));
             Assert.Equal(new[] { "changed", "item3", "new" }, Column(imported));
             Assert.Equal(new[] { "1", "3", "9" }, Column(imported, "qty"));
+            // A new export lists the deleted row first, then the live rows.
+            string[] items = null;
+            Edit(Export(browser), rows => items = rows.Skip(2).Select(r => r.Elements<Cell>().ElementAt(2).CellValue.Text).ToArray());
+            Assert.Equal(new[] { "item2", "changed", "item3", "new" }, items);
 
             byte[] bad = Edit(Export(browser), rows => rows[2].ReplaceChild(Cell("D3", "abc"), rows[2].Elements<Cell>().ElementAt(3)));
             imported = XDocument.Parse(Encoding.UTF8.GetString(Raw(browser, "op=import&act=sampleact&ilbo=sampleilbo&control=grdlines", bad))).Root;

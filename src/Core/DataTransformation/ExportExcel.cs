@@ -597,17 +597,14 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
             int startColumn = 3;
 
             //Loop through editable and combo box views only.
-            SheetData sd = worksheetPart.Worksheet.GetFirstChild<SheetData>();
 
             // Replaces any defined names the template carried. The names added here must stay in
             // step with the "View" prefix used in DefineDataValidation.
             workbookPart.Workbook.DefinedNames = new DefinedNames();
 
-            Row tmprow;
             Cell tmpcell;
 
             int rowIndex = 1;
-            bool newRow = false;
             List<List<string>> cellValuesCollection = new List<List<string>>();
             List<string> cellValues = null;
 
@@ -721,21 +718,13 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
             for (int rowCount = 0; rowCount < maxcolumns; rowCount++)
             {
                 int columnNumber = 1;
+                // One row per list position holds every list's entry there. Rows and cell
+                // references are 1-based: list entry 0 goes to row 1.
+                hidnExcelWriter.WriteStartElement(new Row() { RowIndex = (uint)(rowCount + rowIndex) });
                 foreach (List<string> valueList in cellValuesCollection)
                 {
                     if (valueList.Count() > rowCount)
                     {
-                        newRow = false; //Indiactes not a new row
-                        //Check whether given row index exists in a sheet
-                        //If not create a new Row element to represent it.
-                        if (sd.Elements<Row>().Where(r => r.RowIndex == rowCount).Count() == 0)
-                        {
-                            newRow = true;
-                            tmprow = new Row();
-                            // Rows and cell references are 1-based: list entry 0 goes to row 1.
-                            tmprow.RowIndex = (uint)(rowCount + rowIndex);
-                            hidnExcelWriter.WriteStartElement(tmprow);
-                        }
                         tmpcell =
                                     new Cell()
                                     {
@@ -746,13 +735,10 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
                                     };
 
                         hidnExcelWriter.WriteElement(tmpcell);
-                        if (newRow)
-                        {
-                            hidnExcelWriter.WriteEndElement();
-                        }
                     }
                     columnNumber++;
                 }
+                hidnExcelWriter.WriteEndElement();
             }
 
             DefinedName modeFlagName = new DefinedName();
@@ -1067,7 +1053,9 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
             Cell tmpcell;
 
             // Deleted instances are written first, as indices 1..GetNumDeletedInst(), so they fill
-            // the top data rows from row 3.
+            // the top data rows from row 3. GetControlValueEx reads in that numbering once
+            // GetNumInstancesEx has reset its cursor.
+            _gridControl.GetNumInstancesEx();
             for (long gridRead = 1; gridRead <= _gridControl.GetNumDeletedInst(); gridRead++)
             {
                 int lst = 2;
@@ -1077,7 +1065,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
                 tmpcell =
                         new Cell()
                         {
-                            CellValue = new CellValue(_gridControl.GetControlValue("modeflag", gridRead)),
+                            CellValue = new CellValue(_gridControl.GetControlValueEx("modeflag", gridRead)),
                             DataType = new EnumValue<CellValues>(CellValues.String),
                             StyleIndex = (UInt32Value)1U
                         };
@@ -1124,7 +1112,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
                 tmpcell =
                             new Cell()
                             {
-                                CellValue = new CellValue(_gridControl.GetControlValue("modeflag", gridRead)),
+                                CellValue = new CellValue(_gridControl.GetControlValueEx("modeflag", gridRead)),
                                 DataType = new EnumValue<CellValues>(CellValues.String),
                                 StyleIndex = (UInt32Value)1U
                             };
@@ -1243,7 +1231,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
             Cell sampleCell =
                             new Cell();
 
-            string viewValue = _gridControl.GetControlValue(vwName, rowindx);
+            string viewValue = _gridControl.GetControlValueEx(vwName, rowindx);
 
             // Types match case-insensitively here. An unknown type aborts the whole export.
             switch (vDataType.ToLowerInvariant())
