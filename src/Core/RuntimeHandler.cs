@@ -167,6 +167,8 @@ namespace Norvano.VW.RT.Web.Core
             sessionManager.SetContextValue("SCT_REQID", Guid.NewGuid().ToString().ToLower());
             sessionManager.SetContextValue("SCT_SEGMENT_ID", sessionManager.GetDeploymentSegmentationName());
             sessionManager.SetContextValue("SCT_2FACOLLECTION", signOn.SecondFactor);
+            sessionManager.SetContextValue("SCT_RECENTACTCOUNT", new Cwebconfig().GetAppSettings("RecentActivityCount"));
+            sessionManager.SetContextValue("SCT_RECENTILBOTYPE", string.Empty);
             for (int i = 0; i < _userFormats.GetLength(0); i++)
                 sessionManager.SetContextValue(_userFormats[i, 0], _userFormats[i, 1]);
 

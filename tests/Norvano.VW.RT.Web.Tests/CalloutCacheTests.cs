@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Hosting;
 using System.Web.SessionState;
@@ -27,16 +30,21 @@ namespace Norvano.VW.RT.Web.Tests
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data"));
             File.Copy(Path.Combine(SiteFixture.Root, "site", "App_Data", "StandInServer.xml"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "StandInServer.xml"), true);
-            SessionStateItemCollection items = new SessionStateItemCollection();
             foreach (string query in new[] { "op=login&user=demo&password=demo", "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&event=tskstdlaunch", "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&event=tskstdscreeninit" })
-            {
-                HttpContext context = new HttpContext(new Request(query));
-                SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", items, new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
-                HttpContext.Current = context;
-                new RuntimeHandler().ProcessRequest(context);
-            }
-            _session = (SessionManager)items["SessionManager"];
+                Send(query);
+            _session = (SessionManager)_items["SessionManager"];
             _screen = _session.GetObjectBroker().GetScreenObject("sampleact", "sampleilbo");
+        }
+
+        private readonly SessionStateItemCollection _items = new SessionStateItemCollection();
+
+        /// <summary>Runs one request through the handler in the session of this test (it stays HttpContext.Current).</summary>
+        private void Send(string query)
+        {
+            HttpContext context = new HttpContext(new Request(query));
+            SessionStateUtility.AddHttpSessionStateToContext(context, new HttpSessionStateContainer("s", _items, new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current = context;
+            new RuntimeHandler().ProcessRequest(context);
         }
 
         /// <summary>A request for ilrt/rt.ashx (Mono's SimpleWorkerRequest would take "/rt.ashx" as path info).</summary>
@@ -69,6 +77,32 @@ namespace Norvano.VW.RT.Web.Tests
             callout.SetCalloutDataSource("code", FlowAttribute.Output, "txtcode", "code");
             callout.ExecuteCalloutService();
             Assert.Equal("C3", Code);
+        }
+
+        [Fact]
+        public void IsValidTakesTheMailedCodeOfTheUsersSecretAndNoOther()
+        {
+            OnSample();
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "App_Data", "MailPickup");
+            int known = Directory.Exists(folder) ? Directory.GetFiles(folder).Length : 0;
+            Send("comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&event=tsksendcode");
+            for (int i = 0; i < 50 && (!Directory.Exists(folder) || Directory.GetFiles(folder).Length <= known); i++)
+                System.Threading.Thread.Sleep(100);     // mail is sent in the background
+            string mail = File.ReadAllText(new DirectoryInfo(folder).GetFiles().OrderBy(f => f.LastWriteTimeUtc).Last().FullName);
+            int code = int.Parse(Regex.Match(mail, "passcode for user demo: (\\d{6})").Groups[1].Value);
+            _session.InitializeServiceExecutor();
+            Assert.True(_session.GetServiceExecutor().IsValid(code.ToString("000000")));
+            Assert.False(_session.GetServiceExecutor().IsValid(((code + 500000) % 1000000).ToString("000000")));
+        }
+
+        [Fact]
+        public void IsolatedReportValuesGoThroughTheSessionCache()
+        {
+            OnSample();
+            Code = "R7";
+            Send("comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&event=samplereport&PIR=" + Convert.ToBase64String(Encoding.UTF8.GetBytes("true")));
+            Assert.Null(_session.GetContextValue("samplerptdata"));     // not kept in process
+            Assert.Contains("R7", Convert.ToString(_session.GetReportManager().GetRPTContextValue("samplerptdata")));
         }
 
         /// <summary>Runs samplesave (sends txtcode) or samplefetch (fills txtcode) as a screen extension does.</summary>
