@@ -594,9 +594,7 @@ namespace Norvano.VW.RT.Web.Controls
                     sMethodName = string.Format("GetControlValue(viewName={0})", viewName);
                     TraceLogger.Write(TraceLogger.ILEditSwitch, _traceCategory, sMethodName);
 
-                    // Unlike SetControlValue, this passes 0 straight through to a zero-based data
-                    // model, so it reads the first row rather than a current-row lookup.
-                    return GetControlValue(viewName, 0);
+                    return GetControlValue(viewName, 1);
                 }
                 catch (Exception ex)
                 {
@@ -616,9 +614,9 @@ namespace Norvano.VW.RT.Web.Controls
                     sMethodName = string.Format("GetControlValue(viewName={0}, instance={1})", viewName, instance);
                     TraceLogger.Write(TraceLogger.ILEditSwitch, _traceCategory, sMethodName);
 
-                    // The instance is passed unchanged, while the setters subtract 1; callers see
-                    // zero-based indexes here.
-                    return _dataModel.GetViewData(instance, viewName);
+                    // Instances are one-based here, as in SetControlValue, while the data model is
+                    // zero-based.
+                    return _dataModel.GetViewData(instance - 1, viewName);
                 }
                 catch (Exception ex)
                 {

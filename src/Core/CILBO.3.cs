@@ -433,10 +433,7 @@ namespace Norvano.VW.RT.Web.Core
                     rowIndex = 1L;
                 }
                 TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Getting the DataItem Value for the ControlName:\"{0}\" ViewName:\"{1}\" RowIndex:\"{2}\"", publisherDataAttributes.ControlName, publisherDataAttributes.ViewName, rowIndex));
-                // The control is cast to Multiline even when it is not a grid, so this path
-                // requires every publishing control to be a Multiline. Any other control type
-                // throws InvalidCastException.
-                return ((Multiline)GetControl(publisherDataAttributes.ControlName)).GetControlValue(publisherDataAttributes.ViewName, rowIndex) as string;
+                return GetControl(publisherDataAttributes.ControlName).GetControlValue(publisherDataAttributes.ViewName, rowIndex);
             }
             catch (Exception ex)
             {
@@ -520,11 +517,12 @@ namespace Norvano.VW.RT.Web.Core
                 signature = string.Format("GetDataItemInstances(linkID={0}, dataItemName={1})", linkID, dataItemName);
                 TraceLogger.Write(TraceLogger.ILActSwitch, _traceCategory, signature);
                 IEDK.PublisherDataAttributes publisherDataAttributes = _UI.GetPublisherDataAttributes(linkID, dataItemName, FLOWDIRECTION.subscriber);
-                // A mapped control is assumed to be a grid and returns its selected-row count. Any
-                // other control type fails the IGridControl cast. When no control is mapped, the
-                // result is 0.
+                // A grid returns its selected-row count, any other mapped control 1. When no
+                // control is mapped, the result is 0.
                 if (publisherDataAttributes.ControlName != null)
                 {
+                    if (!(GetControl(publisherDataAttributes.ControlName) is IGridControl))
+                        return 1L;
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("ControlName :\"{0}\" has \"{1}\" Instance(s) for the Subscription of DataItemName:\"{2}\" ", publisherDataAttributes.ControlName, ((IGridControl)GetControl(publisherDataAttributes.ControlName)).GetNumSelectedRows(), dataItemName));
                     return ((IGridControl)GetControl(publisherDataAttributes.ControlName)).GetNumSelectedRows();
                 }

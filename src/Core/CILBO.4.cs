@@ -317,9 +317,9 @@ namespace Norvano.VW.RT.Web.Core
                         #endregion
 
                         // A service runs asynchronously only when the task did not already launch
-                        // a child screen. A non-empty ChildILBOCode sends the request to the
-                        // launcher below instead.
-                        if (taskAttributes.ServiceName != string.Empty && string.IsNullOrEmpty(reqState.ChildILBOCode))
+                        // a child screen or run it above for its link. A non-empty ChildILBOCode
+                        // sends the request to the launcher below instead.
+                        if (taskAttributes.ServiceName != string.Empty && !isServiceExecuted && string.IsNullOrEmpty(reqState.ChildILBOCode))
                         {
                             TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Processing the Service Name:\"{0}\" for the User Defined TaskName:\"{1}\" ", taskAttributes.ServiceName, reqState.TaskName));
                             ((VWMsgRequest)reqState).ServiceName = taskAttributes.ServiceName;

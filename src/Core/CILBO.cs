@@ -391,9 +391,10 @@ namespace Norvano.VW.RT.Web.Core
                                                 break;
                                             }
 
-                                        // Tree and pivot grids share their values with ControlType.
+                                        // Tree and pivot grids and stacked links share their values with ControlType.
                                         case CONTROLTYPE.TreeGrid:
                                         case CONTROLTYPE.PivotGrid:
+                                        case CONTROLTYPE.StackedLinks:
                                             {
                                                 ctrlType = (ControlType)enCtrlType;
                                                 break;
@@ -669,6 +670,7 @@ namespace Norvano.VW.RT.Web.Core
                                 case CONTROLTYPE.RSTextArea:
                                     break;
                                 case CONTROLTYPE.RSDisplayOnly:
+                                case CONTROLTYPE.StackedLinks:
                                     break;
                                 case CONTROLTYPE.RSCheck:
                                 case CONTROLTYPE.RSCombo:

@@ -532,6 +532,9 @@ namespace Norvano.VW.RT.Web.Core
                                 case CONTROLTYPE.PivotGrid:
                                     ctrl = new Norvano.VW.RT.Web.Controls.PivotGrid();
                                     break;
+                                case CONTROLTYPE.StackedLinks:
+                                    ctrl = new Norvano.VW.RT.Web.Controls.StackedLinks();
+                                    break;
                                 case CONTROLTYPE.CheckBox:
                                     ctrl = new Norvano.VW.RT.Web.Controls.Check();
                                     break;

@@ -52,8 +52,8 @@ namespace Norvano.VW.RT.Web.IEDK
         RSGrid = 6, Grid = 6, multiLine = 6,
         /// <summary>Identified as a plain edit (ListEdit renders as RSEdit).</summary>
         iEDK_CT = 7, ListEdit = 7,
-        /// <summary>Same values as ControlType.RSTreeGrid and RSPivotGrid.</summary>
-        TreeGrid = 8, PivotGrid = 10
+        /// <summary>Same values as ControlType.RSTreeGrid, RSStackedLinks and RSPivotGrid.</summary>
+        TreeGrid = 8, StackedLinks = 9, PivotGrid = 10
     }
 
     /// <summary>Data type of a view.</summary>

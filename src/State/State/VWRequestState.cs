@@ -35,10 +35,10 @@ namespace Norvano.VW.RT.State
         public string Control { get; set; }
         public string View { get; set; }
         public string EventName { get; set; }
-        /// <summary>The task being run; the same value as EventName.</summary>
+        /// <summary>The task being run: the pending post-help or post-link task, else EventName.</summary>
         public string TaskName
         {
-            get { return EventName; }
+            get { return !string.IsNullOrEmpty(PostHelpTask) ? PostHelpTask : !string.IsNullOrEmpty(PostLinkTask) ? PostLinkTask : EventName; }
             set { EventName = value; }
         }
         public string EventDetails { get; set; }
