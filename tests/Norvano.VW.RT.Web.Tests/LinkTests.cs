@@ -157,11 +157,11 @@ namespace Norvano.VW.RT.Web.Tests
             Browser browser = Opened(new Browser(_site).SignedIn(), Screen("stackilbo"));
             browser.Send("stacksave", Scri(Grid("grdlinks", 0,
                 "linkname=child;componentname=SAMPLE;activityname=linkact;ilboname=childilbo;modeltype=2",
-                "linkname=zoom;componentname=SAMPLE;activityname=linkact;ilboname=zoomilbo;modeltype=2")), Screen("stackilbo"));
+                "linkname=sample;componentname=SAMPLE;activityname=sampleact;ilboname=sampleilbo;modeltype=2")), Screen("stackilbo"));
             browser.Send("tskstdrefresh", null, Screen("stackilbo"));
             XDocument launch = browser.Send("tskstdstlinklaunch", Scri("<c n=\"stklinks\" sel=\"2\"/>"), Screen("stackilbo") + "&control=stklinks");
-            Assert.EndsWith("linkact_zoomilbo.htm", (string)launch.Root.Attribute("url"));
-            Assert.Equal(new[] { "stackilbo", "zoomilbo" }, Trail(browser.Send("tskstdscreeninit", null, Screen("zoomilbo"))));
+            Assert.EndsWith("sampleact_sampleilbo.htm", (string)launch.Root.Attribute("url"));
+            Assert.Equal(new[] { "stackilbo", "sampleilbo" }, Trail(browser.Send("tskstdscreeninit", null, "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2")));
         }
 
         [Fact]
