@@ -242,7 +242,7 @@ namespace Norvano.VW.RT.Web.Core
                             #endregion
 
                             int iLinkCnt = 0;
-                            UIMD.SubscriberLinkAttributes subscriberLinkAttributes = _UI.GetSubscriberLinkAttributes(reqState.EventName, out iLinkCnt);
+                            UIMD.SubscriberLinkAttributes subscriberLinkAttributes = _UI.GetSubscriberLinkAttributes(reqState.TaskName, out iLinkCnt);
                             // An empty LinkID from the subscriber metadata means there is no
                             // subscription for this event. Control then falls through to the
                             // service check below instead of launching a screen.
@@ -383,10 +383,8 @@ namespace Norvano.VW.RT.Web.Core
 
                 if (lb_postTask && extensionType != ExtensionType.Default)
                 {
-                    // The task metadata is looked up here by EventName, while BeginPerformTask
-                    // looks it up by TaskName. Report handling therefore depends on the event name
-                    // carrying the task's metadata key.
-                    UIMD.TaskAttributes taskAttributes = _UI.GetTaskAttributes(reqState.EventName);
+                    // The task metadata is looked up by TaskName, as in BeginPerformTask.
+                    UIMD.TaskAttributes taskAttributes = _UI.GetTaskAttributes(reqState.TaskName);
                     // A REPORT task stops here and returns true. PostTaskExecution is not run for
                     // it, and the target URL becomes the report name plus ".aspx", e.g. "SalesRpt"
                     // gives "SalesRpt.aspx".
