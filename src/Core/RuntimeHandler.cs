@@ -53,8 +53,11 @@ namespace Norvano.VW.RT.Web.Core
             }
 
             NameValueCollection request = context.Request.QueryString;
+            string op = request["op"];
+            if (op != "login" && op != "activities" && !sessionManager.IsUserAuthenticated())
+                throw new HttpException(403, "Sign in first.");
             XmlDocument answer;
-            switch (request["op"])
+            switch (op)
             {
                 case "login":
                     answer = SignIn(sessionManager, request["user"], request["password"]);
@@ -64,14 +67,10 @@ namespace Norvano.VW.RT.Web.Core
                     break;
                 case "export":
                 case "import":
-                    if (!sessionManager.IsUserAuthenticated())
-                        throw new HttpException(403, "Sign in first.");
                     if ((answer = ExchangeGrid(sessionManager, context)) == null)
                         return;
                     break;
                 default:
-                    if (!sessionManager.IsUserAuthenticated())
-                        throw new HttpException(403, "Sign in first.");
                     answer = Process(sessionManager, request, context.Request.InputStream);
                     break;
             }

@@ -84,7 +84,7 @@ namespace Norvano.VW.RT.Communicator
                 XElement user = StandInData.User(data, userName);
                 if (user == null || !user.Elements("access").Any(a => StandInData.Same(StandInData.Attr(a, "role"), roleName) && StandInData.Attr(a, "ou") == ouId))
                     throw new CRVWException(403, string.Format("User '{0}' has no role '{1}' in OU '{2}'.", userName, roleName, ouId));
-                return RoleActivities(data, roleName).Any(a => Is(a, null, activityName, ilboName));
+                return StandInData.RoleActivities(data, roleName).Any(a => Is(a, null, activityName, ilboName));
             }
 
             public void IsActivityAuthorized(string sessionToken, string ouId, string langId, string componentName, string activityName, ref bool result)
@@ -145,7 +145,7 @@ namespace Norvano.VW.RT.Communicator
                 XElement user = StandInData.SessionUser(data, context.SessionToken);
                 if (!user.Elements("access").Any(a => StandInData.Same(StandInData.Attr(a, "role"), context.Role) && StandInData.Attr(a, "ou") == context.OU))
                     return string.Empty;
-                XElement activity = RoleActivities(data, context.Role).FirstOrDefault(a => Is(a, context.ComponentName, context.ActivityName, context.ILBOCode));
+                XElement activity = StandInData.RoleActivities(data, context.Role).FirstOrDefault(a => Is(a, context.ComponentName, context.ActivityName, context.ILBOCode));
                 return activity == null ? string.Empty : StandInData.Attr(activity, "state");
             }
 
@@ -181,7 +181,7 @@ namespace Norvano.VW.RT.Communicator
                 foreach (XElement access in user.Elements("access"))
                 {
                     string role = StandInData.Attr(access, "role");
-                    if (!RoleActivities(data, role).Any(a => Is(a, componentName, activityName, ilboCode)))
+                    if (!StandInData.RoleActivities(data, role).Any(a => Is(a, componentName, activityName, ilboCode)))
                         continue;
                     XElement roleElement = data.Elements("role").First(r => StandInData.Same(StandInData.Attr(r, "name"), role));
                     XElement ou = data.Elements("ou").FirstOrDefault(o => StandInData.Attr(o, "id") == StandInData.Attr(access, "ou"));
@@ -231,11 +231,6 @@ namespace Norvano.VW.RT.Communicator
                     }
                     return output.ToArray();
                 }
-            }
-
-            private static IEnumerable<XElement> RoleActivities(XElement data, string roleName)
-            {
-                return data.Elements("role").Where(r => StandInData.Same(StandInData.Attr(r, "name"), roleName)).Elements("activity");
             }
 
             /// <summary>Whether an element names the component, activity and ilbo; a null argument matches any.</summary>

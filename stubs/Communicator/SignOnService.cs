@@ -68,7 +68,7 @@ namespace Norvano.VW.RT.Communicator
             result.OUName = data.Elements("ou").Where(o => StandInData.Attr(o, "id") == result.OU).Select(o => StandInData.Attr(o, "name")).FirstOrDefault();
             result.Language = user.Elements("language").Select(l => StandInData.Attr(l, "id")).FirstOrDefault();
             result.EmailId = StandInData.Attr(user, "email");
-            foreach (XElement activity in data.Elements("role").Where(r => StandInData.Same(StandInData.Attr(r, "name"), result.Role)).Elements("activity")
+            foreach (XElement activity in StandInData.RoleActivities(data, result.Role)
                 .GroupBy(a => StandInData.Attr(a, "component").ToUpperInvariant() + "\n" + StandInData.Attr(a, "name").ToUpperInvariant()).Select(g => g.First())
                 .OrderBy(a => StandInData.Attr(a, "component").ToUpperInvariant()))
             {

@@ -54,10 +54,14 @@ namespace Norvano.VW.RT.Communicator
         {
             return from access in user.Elements("access")
                    where ou == null || Attr(access, "ou") == ou
-                   from role in data.Elements("role")
-                   where Same(Attr(role, "name"), Attr(access, "role"))
-                   from activity in role.Elements("activity")
+                   from activity in RoleActivities(data, Attr(access, "role"))
                    select activity;
+        }
+
+        /// <summary>The activity elements of a role.</summary>
+        public static IEnumerable<XElement> RoleActivities(XElement data, string roleName)
+        {
+            return data.Elements("role").Where(r => Same(Attr(r, "name"), roleName)).Elements("activity");
         }
 
         public static bool Same(string a, string b)
