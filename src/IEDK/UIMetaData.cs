@@ -316,11 +316,12 @@ namespace Norvano.VW.RT.Web.IEDK
             return _pages[pageIndex].Controls[controlIndex].Views.ToArray();
         }
 
-        /// <summary>The columns of a grid; null for any other control.</summary>
+        /// <summary>The columns of a grid (Multiline, tree or pivot grid); null for any other control.</summary>
         public GridColumnAttributes[] GetColumnDetails(string controlName, int pageIndex, int controlIndex)
         {
             ControlAttributes control = _pages[pageIndex].Controls[controlIndex];
-            return control.ControlType == CONTROLTYPE.Grid ? control.Views.ToArray() : null;
+            return control.ControlType == CONTROLTYPE.Grid || control.ControlType == CONTROLTYPE.TreeGrid || control.ControlType == CONTROLTYPE.PivotGrid
+                ? control.Views.ToArray() : null;
         }
 
         public SynchronizeViewAttributes[] GetSynchronizeViewDetails(string controlName, CONTROLTYPE controlType, int pageIndex, int controlIndex)
