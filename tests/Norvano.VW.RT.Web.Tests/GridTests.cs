@@ -28,7 +28,7 @@ namespace Norvano.VW.RT.Web.Tests
         /// <summary>The posted screen info with the sample grid's node holding inner.</summary>
         private static string Post(string inner = "")
         {
-            return "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci><c n=\"grdlines\">" + inner + "</c></ci></scri></trqi>";
+            return Browser.Scri("<c n=\"grdlines\">" + inner + "</c>");
         }
 
         /// <summary>Opens the sample screen (in the OU given) and posts rows item1..itemN (qty i, price i.5) into grdlines, 15 rows a page.</summary>
@@ -216,7 +216,7 @@ namespace Norvano.VW.RT.Web.Tests
         public void TreeGridExpandsSearchesDeletesAndSorts()
         {
             const string tree = "comp=SAMPLE&act=treeact&ilbo=treeilbo&type=2";
-            Func<string, string> post = inner => "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci><c n=\"trgtasks\">" + inner + "</c></ci></scri></trqi>";
+            Func<string, string> post = inner => Browser.Scri("<c n=\"trgtasks\">" + inner + "</c>");
             Func<XDocument, string[]> nodes = answer => Grid(answer, "trgtasks").Descendants("tn").Select(n => (string)n.Attribute("nid") + (string)n.Attribute("ex")).ToArray();
             Browser browser = new Browser(_site).SignedIn();
             browser.Send("tskstdlaunch", null, tree);
@@ -239,7 +239,7 @@ namespace Norvano.VW.RT.Web.Tests
         public void PivotGridTotalsTheRowsAndDrillsDown()
         {
             const string pivot = "comp=SAMPLE&act=pivotact&ilbo=pivotilbo&type=2";
-            Func<string, string, string> post = (grid, inner) => "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci><c n=\"" + grid + "\">" + inner + "</c></ci></scri></trqi>";
+            Func<string, string, string> post = (grid, inner) => Browser.Scri("<c n=\"" + grid + "\">" + inner + "</c>");
             Browser browser = new Browser(_site).SignedIn();
             browser.Send("tskstdlaunch", null, pivot);
             browser.Send("tskstdscreeninit", post("grdsales", ""), pivot);

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Norvano.VW.RT.Web.Controls;
 using Xunit;
+using static Norvano.VW.RT.Web.Tests.Browser;
 
 namespace Norvano.VW.RT.Web.Tests
 {
@@ -12,7 +13,7 @@ namespace Norvano.VW.RT.Web.Tests
     [Collection("site")]
     public class LinkTests
     {
-        private const string Parent = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2";
+        private const string Parent = Sample;
         private readonly SiteFixture _site;
 
         public LinkTests(SiteFixture site)
@@ -22,9 +23,6 @@ namespace Norvano.VW.RT.Web.Tests
 
         private static string Screen(string ilbo, string window = "DEFAULT") =>
             "comp=SAMPLE&act=linkact&ilbo=" + ilbo + "&type=2&window=" + window;
-
-        private static string Scri(string controls, string attributes = "") =>
-            "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"" + attributes + "><ci>" + controls + "</ci></scri></trqi>";
 
         private static string Edit(string name, string value) => "<c n=\"" + name + "\" v=\"" + value + "\"/>";
 
@@ -40,17 +38,10 @@ namespace Norvano.VW.RT.Web.Tests
         private static string[] Trail(XDocument answer) =>
             answer.Root.Element("tbi").Elements("trl").Select(t => (string)t.Attribute("ic")).ToArray();
 
-        private static Browser Opened(Browser browser, string query = Parent)
-        {
-            Assert.Empty(browser.Send("tskstdlaunch", null, query).Root.Element("mi").Elements());
-            browser.Send("tskstdscreeninit", null, query);
-            return browser;
-        }
-
         [Fact]
         public void LinkTaskOpensTheChildWithItsDataAndGoRunsThePostLinkTask()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             browser.Send("samplesave", Scri(Edit("txtcode", "P1")));
             XDocument link = browser.Send("samplelink", Scri(Edit("txtcode", "L1") + Edit("cmbstatus", "Closed"), " TaskType=\"link\""));
             Assert.EndsWith("linkact_childilbo.htm", (string)link.Root.Attribute("url"));
@@ -70,7 +61,7 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void HelpTransfersTheChosenRowRunsThePostHelpTaskAndCancelChangesNothing()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             // One saved line (the help lists the saved lines; other tests read them back).
             browser.Send("samplesave", Scri(Edit("txtcode", "P2") + Grid("grdlines", 0, "item=Nut;qty=5")));
             XDocument help = browser.Send("samplehelp", Scri(Edit("txtcode", "B"), " TaskType=\"help\""));
@@ -95,9 +86,9 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void GoRefreshAndNewWindowCloseWorkInASecondWindow()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             string w2 = Parent + "&window=w2";
-            Opened(browser, w2);
+            browser.Opened(w2);
             browser.Send("samplesave", Scri(Edit("txtcode", "P3")), w2);
             browser.Send("samplelink", Scri(Edit("txtcode", "W2"), " TaskType=\"link\""), w2);
             Assert.Equal("W2", Value(browser.Send("tskstdscreeninit", null, Screen("childilbo", "w2")), "txtchildcode"));
@@ -122,7 +113,7 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void RowNavigationStepsThroughTheParentGridRows()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             browser.Send("samplezoom", Scri(Grid("grdlines", 1, "item=Bolt;qty=3", "item=Nut;qty=5", "item=Pin;qty=7"), " TaskType=\"link\""), Parent + "&control=grdlines");
             XDocument zoom = browser.Send("tskstdscreeninit", null, Screen("zoomilbo"));
             Assert.Equal("Bolt", Value(zoom, "txtitem"));
@@ -137,7 +128,7 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void GridZoomOpensTheCurrentRowAndWritesEditsBack()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             XDocument open = browser.Send("samplezoom", Scri(Grid("grdlines", 2, "item=Bolt;qty=3", "item=Nut;qty=5", "item=Pin;qty=7"), " TaskType=\"link\""), Parent + "&control=grdlines");
             Assert.EndsWith("linkact_zoomilbo.htm", (string)open.Root.Attribute("url"));
             Assert.Equal("Nut", Value(browser.Send("tskstdscreeninit", null, Screen("zoomilbo")), "txtitem"));
@@ -154,14 +145,14 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void StackedLinkLaunchOpensTheSelectedRowsScreen()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn(), Screen("stackilbo"));
+            Browser browser = new Browser(_site).SignedIn().Opened(Screen("stackilbo"));
             browser.Send("stacksave", Scri(Grid("grdlinks", 0,
                 "linkname=child;componentname=SAMPLE;activityname=linkact;ilboname=childilbo;modeltype=2",
                 "linkname=sample;componentname=SAMPLE;activityname=sampleact;ilboname=sampleilbo;modeltype=2")), Screen("stackilbo"));
             browser.Send("tskstdrefresh", null, Screen("stackilbo"));
             XDocument launch = browser.Send("tskstdstlinklaunch", Scri("<c n=\"stklinks\" sel=\"2\"/>"), Screen("stackilbo") + "&control=stklinks");
             Assert.EndsWith("sampleact_sampleilbo.htm", (string)launch.Root.Attribute("url"));
-            Assert.Equal(new[] { "stackilbo", "sampleilbo" }, Trail(browser.Send("tskstdscreeninit", null, "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2")));
+            Assert.Equal(new[] { "stackilbo", "sampleilbo" }, Trail(browser.Send("tskstdscreeninit", null, Sample)));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
+using static Norvano.VW.RT.Web.Tests.Browser;
 
 namespace Norvano.VW.RT.Web.Tests
 {
@@ -8,7 +9,6 @@ namespace Norvano.VW.RT.Web.Tests
     [Collection("site")]
     public class PlugInTests
     {
-        private const string Sample = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2";
         private const string Edk = "comp=SAMPLEPLUGIN&act=edkact&ilbo=edkilbo&type=1";
         private const string Compiled = "comp=SAMPLEPLUGIN&act=compiledact&ilbo=compiledilbo&type=0";
         private readonly SiteFixture _site;
@@ -41,7 +41,7 @@ namespace Norvano.VW.RT.Web.Tests
         {
             XElement control = Send(browser, query, "tskstdscreeninit").Root.Element("scri").Element("ci").Element("c");
             Assert.Equal("txtname", (string)control.Attribute("n"));
-            XDocument saved = Send(browser, query, task, "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\" TaskType=\"trans\"><ci><c n=\"txtname\" v=\"Ann\"/></ci></scri></trqi>");
+            XDocument saved = Send(browser, query, task, Scri("<c n=\"txtname\" v=\"Ann\"/>", " TaskType=\"trans\""));
             Assert.Equal("Ann", (string)saved.Root.Element("scri").Element("ci").Element("c").Attribute("v"));
         }
 

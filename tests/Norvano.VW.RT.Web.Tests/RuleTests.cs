@@ -14,7 +14,7 @@ namespace Norvano.VW.RT.Web.Tests
     public class RuleTests
     {
         private const string Screen = "comp=SAMPLE&act=ruleact&ilbo=ruleilbo&type=2";
-        private const string Empty = "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci/></scri></trqi>";
+        private static readonly string Empty = Browser.Scri("");
         private readonly SiteFixture _site;
 
         public RuleTests(SiteFixture site)
@@ -157,7 +157,7 @@ namespace Norvano.VW.RT.Web.Tests
 
         private static string Body(string controls)
         {
-            return "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\" TaskType=\"trans\"><ci>" + controls + "</ci></scri></trqi>";
+            return Browser.Scri(controls, " TaskType=\"trans\"");
         }
 
         private static XElement Control(XElement ci, string name)

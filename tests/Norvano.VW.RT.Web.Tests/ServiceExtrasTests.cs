@@ -26,16 +26,12 @@ namespace Norvano.VW.RT.Web.Tests
 
         private Browser OnSample()
         {
-            Browser browser = new Browser(_site).SignedIn();
-            browser.Send("tskstdlaunch");
-            browser.Send("tskstdscreeninit");
-            return browser;
+            return new Browser(_site).SignedIn().Opened();
         }
 
         private static XDocument Task(Browser browser, string task, string type, string code, string query = "")
         {
-            return browser.Send(task, "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\" TaskType=\"" + type + "\"><ci><c n=\"txtcode\" v=\"" + code + "\"/></ci></scri></trqi>",
-                "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2" + query);
+            return browser.Send(task, Browser.Scri("<c n=\"txtcode\" v=\"" + code + "\"/>", " TaskType=\"" + type + "\""), Browser.Sample + query);
         }
 
         /// <summary>The mails in the pickup folder; waits up to 5 s for more than <paramref name="known"/> (mail is sent in the background).</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Xunit;
+using static Norvano.VW.RT.Web.Tests.Browser;
 
 namespace Norvano.VW.RT.Web.Tests
 {
@@ -9,16 +10,13 @@ namespace Norvano.VW.RT.Web.Tests
     [Collection("site")]
     public class SessionTests
     {
-        private const string Details = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&tab=details";
+        private const string Details = Sample + "&tab=details";
         private readonly SiteFixture _site;
 
         public SessionTests(SiteFixture site)
         {
             _site = site;
         }
-
-        private static string Scri(string controls, string attributes = "") =>
-            "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"" + attributes + "><ci>" + controls + "</ci></scri></trqi>";
 
         private static string GridRows(params string[][] rows) =>
             "<c n=\"grdlines\"><id>" + string.Concat(rows.Select((r, i) => "<r rn=\"" + (i + 1) + "\"><vw n=\"item\" v=\"" + r[0]
@@ -30,18 +28,10 @@ namespace Norvano.VW.RT.Web.Tests
         private static string[][] Rows(XElement grid) =>
             grid.Element("id").Elements("r").Select(r => r.Elements("vw").Select(v => (string)v.Attribute("v")).ToArray()).ToArray();
 
-        private static Browser Opened(Browser browser, string window = "DEFAULT")
-        {
-            string query = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&window=" + window;
-            Assert.Empty(browser.Send("tskstdlaunch", null, query).Root.Element("mi").Elements());
-            browser.Send("tskstdscreeninit", null, query);
-            return browser;
-        }
-
         [Fact]
         public void SignOutEndsTheSession()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             Assert.Equal("../ilrt/RVW_Logout.htm", (string)browser.Send("tskstdquit").Root.Attribute("url"));
             Exception refused = Assert.Throws<Exception>(() => browser.Send("tskstdscreeninit"));
             Assert.StartsWith("Forbidden", refused.Message);
@@ -50,7 +40,7 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void TabsRenderAndKeepPostedValues()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             XDocument tab = browser.Send("tskstdtabinit", Scri(""), Details);
             // The grid renders in full: its type, columns and rows, not a bare element.
             XElement grid = Control(tab, "grdlines");
@@ -60,7 +50,7 @@ namespace Norvano.VW.RT.Web.Tests
             Assert.Equal("enumerated", (string)Control(tab, "lstcity").Attribute("dt"));
 
             browser.Send("tskstdtabupdate", Scri("<c n=\"lstcity\" v=\"Rome\"/>" + GridRows(new[] { "Nib", "7", "0.25" })), Details);
-            browser.Send("tskstdscreenupdate", Scri("<c n=\"txtcode\" v=\"KEPT\"/>"), "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&tab=mainpage");
+            browser.Send("tskstdscreenupdate", Scri("<c n=\"txtcode\" v=\"KEPT\"/>"), Sample + "&tab=mainpage");
 
             XDocument data = browser.Send("tskstdtabdata", Scri(""), Details);
             Assert.Equal("Rome", (string)Control(data, "lstcity").Attribute("v"));
@@ -72,13 +62,13 @@ namespace Norvano.VW.RT.Web.Tests
         public void SaveSendsTheValuesToTheServerAndAFreshSessionFetchesThem()
         {
             string code = "C" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             XDocument saved = browser.Send("samplesave", Scri("<c n=\"txtcode\" v=\"" + code + "\"/><c n=\"cmbstatus\" v=\"Closed\"/><c n=\"chkactive\" v=\"1\"/>"
                 + "<c n=\"lstcity\" v=\"Paris\"/>" + GridRows(new[] { "Pen", "3", "1.50" }, new[] { "Ink", "2", "4" }), " TaskType=\"trans\""));
             Assert.Empty(saved.Root.Element("mi").Elements());
 
             // Another session's screen is filled by the fetch service from what the server keeps.
-            Browser other = Opened(new Browser(_site).SignedIn());
+            Browser other = new Browser(_site).SignedIn().Opened();
             XDocument init = other.Send("tskstdscreeninit");
             Assert.Equal(new[] { code, "Closed", "1" }, new[] { "txtcode", "cmbstatus", "chkactive" }.Select(n => (string)Control(init, n).Attribute("v")));
             XDocument tab = other.Send("tskstdtabinit", Scri(""), Details);
@@ -89,7 +79,7 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void FailingServiceShowsItsErrorOnce()
         {
-            Browser browser = Opened(new Browser(_site).SignedIn());
+            Browser browser = new Browser(_site).SignedIn().Opened();
             XDocument answer = browser.Send("samplecheck", Scri("<c n=\"txtcode\" v=\"X\"/>", " TaskType=\"trans\""));
             XElement message = Assert.Single(answer.Root.Element("mi").Elements("msg"));
             Assert.Equal("Code check failed.", (string)message.Attribute("ds"));
@@ -98,8 +88,8 @@ namespace Norvano.VW.RT.Web.Tests
         [Fact]
         public void ClosingAWindowDisposesOnlyItsScreens()
         {
-            Browser browser = Opened(Opened(new Browser(_site).SignedIn()), "W2");
-            const string query = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2&window=";
+            Browser browser = new Browser(_site).SignedIn().Opened().Opened(Sample + "&window=W2");
+            const string query = Sample + "&window=";
             Assert.Empty(browser.Send("tskstdclosewindow", null, query + "W2").Root.Element("mi").Elements());
             // A second close right after the first must not trip over the window just closed.
             Assert.Empty(browser.Send("tskstdclosewindow", null, query + "W3").Root.Element("mi").Elements());

@@ -83,8 +83,23 @@ namespace Norvano.VW.RT.Web.Tests
             return this;
         }
 
+        /// <summary>The sample screen's query.</summary>
+        public const string Sample = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2";
+
+        /// <summary>The &lt;trqi&gt; body the client posts: the screen info with the controls' values.</summary>
+        public static string Scri(string controls, string attributes = "") =>
+            "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"" + attributes + "><ci>" + controls + "</ci></scri></trqi>";
+
+        /// <summary>Launches the screen the query names (answered with no message), then sends its screen init.</summary>
+        public Browser Opened(string query = Sample)
+        {
+            Assert.Empty(Send("tskstdlaunch", null, query).Root.Element("mi").Elements());
+            Send("tskstdscreeninit", null, query);
+            return this;
+        }
+
         /// <summary>Sends an event for the sample screen (or the screen the query names).</summary>
-        public XDocument Send(string evt, string body = null, string query = "comp=SAMPLE&act=sampleact&ilbo=sampleilbo&type=2")
+        public XDocument Send(string evt, string body = null, string query = Sample)
         {
             return Get(query + "&event=" + evt, body);
         }
