@@ -1245,6 +1245,7 @@ namespace Norvano.VW.RT.Web.Core
                             {
                                 dtExit = DateTime.Now;
                             }
+                            sTskStatus = "FAILURE";
                             AuditActivitySession_Call(sActivityName, sEventName, dtLaunch, dtExit, sTskStatus);
                             result = SetAsyncException(exp);
                         }

@@ -489,8 +489,7 @@ namespace Norvano.VW.RT.Web.Core
                     {
                         timeAuditDateTime = DateTime.Now;
                     }
-                    // sTskStatus keeps whatever value the field already holds. Only the success
-                    // path above sets it to "SUCCESS".
+                    sTskStatus = "FAILURE";
                     AuditActivitySession_Call(requestState.ActivityName, requestState.EventName, requestState.StartTime, timeAuditDateTime, sTskStatus);
                     return this.SetResponseDocument();
                 }

@@ -44,9 +44,9 @@ namespace Norvano.VW.RT.Web.Tests
             return mails;
         }
 
-        private static string[] Audits(string evt)
+        private static string[] Audits(string evt, string activity = "sampleact")
         {
-            return File.ReadAllLines(Path.Combine(AppData, "Trace.log")).Where(l => l.Contains("activity=sampleact event=" + evt + " ")).ToArray();
+            return File.ReadAllLines(Path.Combine(AppData, "Trace.log")).Where(l => l.Contains("activity=" + activity + " event=" + evt + " ")).ToArray();
         }
 
         [Fact]
@@ -96,6 +96,16 @@ namespace Norvano.VW.RT.Web.Tests
             Task(browser, "samplemailfail", "trans", "A2");
             Assert.EndsWith("status=SUCCESS", Audits("samplemail").Skip(saved).Single());
             Assert.EndsWith("status=FAILURE", Audits("samplemailfail").Skip(failed).Single());
+        }
+
+        [Fact]
+        public void ALaunchThatFailsAfterASuccessfulTaskIsAuditedAsAFailure()
+        {
+            Browser browser = OnSample();
+            int launched = Audits("tskstdlaunch", "ghostact").Length;
+            Task(browser, "samplesave", "trans", "A3");
+            Assert.NotEmpty(browser.Get("comp=SAMPLE&act=ghostact&ilbo=ghostilbo&type=2&event=tskstdlaunch").Root.Element("mi").Elements());
+            Assert.EndsWith("status=FAILURE", Audits("tskstdlaunch", "ghostact").Skip(launched).Single());
         }
 
         [Fact]
