@@ -443,6 +443,8 @@ namespace Norvano.VW.RT.Web.Core
                                 case 4:
                                     oLBODtl.ExtendedActivityType = 2;
                                     oVWRequestState.ExtendedChildActivityType = 2; //Report activity
+                                    oVWRequestState.LComponentName = oLBODtl.ComponentName;
+                                    oVWRequestState.ExtendedActivityType = 2;
                                     result = BeginLaunchScreenObject(cb, oVWRequestState);
                                     break;
                                 default:

@@ -82,6 +82,17 @@ namespace Norvano.VW.RT.Web.Tests
         }
 
         [Fact]
+        public void CustomLaunchOpensAMetadataScreenFromTheBodyAlone()
+        {
+            Browser browser = new Browser(_site).SignedIn();
+            XDocument launch = Send(browser, "details=samplelaunch", "tskstdcustomlaunch",
+                "<trqi><launch component=\"SAMPLE\" activity=\"ruleact\" ilbo=\"ruleilbo\" type=\"4\"/></trqi>");
+            Assert.Equal("../iEDK/Norvano/SAMPLE/Client/ruleact_ruleilbo.htm", Url(launch));
+            XElement control = Send(browser, "comp=SAMPLE&act=ruleact&ilbo=ruleilbo&type=2", "tskstdscreeninit").Root.Element("scri").Element("ci").Element("c");
+            Assert.Equal("txtcode", (string)control.Attribute("n"));
+        }
+
+        [Fact]
         public void UdsExtensionOpensAsChildOfTheFirstScreen()
         {
             Browser browser = new Browser(_site).SignedIn();
