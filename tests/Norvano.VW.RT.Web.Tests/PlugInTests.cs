@@ -79,13 +79,9 @@ namespace Norvano.VW.RT.Web.Tests
                 "<trqi><launch component=\"SAMPLEPLUGIN\" activity=\"compiledact\" ilbo=\"compiledilbo\" type=\"0\"/></trqi>");
             Assert.Equal("../SAMPLEPLUGIN/compiledact_compiledilbo.htm", Url(launch));
             Assert.Equal(new[] { "compiledact" }, Trail(browser, Compiled));
-        }
 
-        [Fact]
-        public void CustomLaunchOpensAMetadataScreenFromTheBodyAlone()
-        {
-            Browser browser = new Browser(_site).SignedIn();
-            XDocument launch = Send(browser, "details=samplelaunch", "tskstdcustomlaunch",
+            // A metadata screen (type 4) opens from the body alone: no comp or type in the query.
+            launch = Send(browser, "details=samplelaunch", "tskstdcustomlaunch",
                 "<trqi><launch component=\"SAMPLE\" activity=\"ruleact\" ilbo=\"ruleilbo\" type=\"4\"/></trqi>");
             Assert.Equal("../iEDK/Norvano/SAMPLE/Client/ruleact_ruleilbo.htm", Url(launch));
             XElement control = Send(browser, "comp=SAMPLE&act=ruleact&ilbo=ruleilbo&type=2", "tskstdscreeninit").Root.Element("scri").Element("ci").Element("c");
