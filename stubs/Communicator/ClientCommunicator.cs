@@ -82,7 +82,7 @@ namespace Norvano.VW.RT.Communicator
             {
                 XElement data = StandInData.Load();
                 XElement user = StandInData.User(data, userName);
-                if (user == null || !user.Elements("access").Any(a => StandInData.Same(StandInData.Attr(a, "role"), roleName) && StandInData.Attr(a, "ou") == ouId))
+                if (user == null || !StandInData.HasAccess(user, roleName, ouId))
                     throw new CRVWException(403, string.Format("User '{0}' has no role '{1}' in OU '{2}'.", userName, roleName, ouId));
                 return StandInData.RoleActivities(data, roleName).Any(a => Is(a, null, activityName, ilboName));
             }
@@ -143,7 +143,7 @@ namespace Norvano.VW.RT.Communicator
             {
                 XElement data = StandInData.Load();
                 XElement user = StandInData.SessionUser(data, context.SessionToken);
-                if (!user.Elements("access").Any(a => StandInData.Same(StandInData.Attr(a, "role"), context.Role) && StandInData.Attr(a, "ou") == context.OU))
+                if (!StandInData.HasAccess(user, context.Role, context.OU))
                     return string.Empty;
                 XElement activity = StandInData.RoleActivities(data, context.Role).FirstOrDefault(a => Is(a, context.ComponentName, context.ActivityName, context.ILBOCode));
                 return activity == null ? string.Empty : StandInData.Attr(activity, "state");

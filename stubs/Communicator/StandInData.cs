@@ -58,6 +58,12 @@ namespace Norvano.VW.RT.Communicator
                    select activity;
         }
 
+        /// <summary>Whether the user has the role in the OU.</summary>
+        public static bool HasAccess(XElement user, string roleName, string ou)
+        {
+            return user.Elements("access").Any(a => Same(Attr(a, "role"), roleName) && Attr(a, "ou") == ou);
+        }
+
         /// <summary>The activity elements of a role.</summary>
         public static IEnumerable<XElement> RoleActivities(XElement data, string roleName)
         {
