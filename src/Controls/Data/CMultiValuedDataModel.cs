@@ -78,9 +78,8 @@ namespace Norvano.VW.RT.Web.Controls.Data
         /// </summary>
         public virtual void SetViewData(long instance, string viewName, string value)
         {
-            // Adds at most one row per call, so rows must be created in order; the row is then
-            // read at _rowInstance[instance], which needs a row already at that index.
-            if (_rowInstance.Count == 0 || _rowInstance.Count < instance)
+            // Adds at most one row per call, at the next index, so rows must be created in order.
+            if (_rowInstance.Count == 0 || _rowInstance.Count <= instance)
             {
                 _rowInstance.Add(new RowInstanceData(instance));
             }
@@ -175,9 +174,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
 
             if (_viewinfo.ContainsKey(viewName))
             {
-                // True whenever any row exists, so the instance is not checked against Count
-                // before indexing.
-                if (_rowInstance.Count != 0 || _rowInstance.Count > instance)
+                if (_rowInstance.Count != 0 && _rowInstance.Count > instance)
                 {
                     viewData = _rowInstance[System.Convert.ToInt32(instance)].GetViewValue(viewName);
                     // An empty cell is filled with the default and stored, unless it is a list
@@ -238,14 +235,14 @@ namespace Norvano.VW.RT.Web.Controls.Data
                     valueData = ContextData["CCT_OFF_STATE_VALUE"].ToString();
                 }
                 else if (_viewinfo[viewName].ColumnType == ViewType.combobox
-                    && ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString() != null && ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString() != string.Empty)
+                    && ContextData["CCT_DEFAULT_VALUE_" + viewName] != null && ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString() != string.Empty)
                 {
                     valueData = ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString();
                 }
                 else if (_viewinfo[viewName].ColumnType == ViewType.checkbox)
                 {
 
-                    if (ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString() != null && ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString() != string.Empty)
+                    if (ContextData["CCT_DEFAULT_VALUE_" + viewName] != null && ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString() != string.Empty)
                     { 
                         valueData = ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString();
                     }
