@@ -231,6 +231,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
         public void ClearFactsField()
         {
             _factsField.Clear();
+            _vwAggregatorFactory = new VWAggregatorsFactory();
         }
 
         public void ProcessPivotData()
@@ -260,8 +261,8 @@ namespace Norvano.VW.RT.Web.Controls.Data
                     for (long j = 0; j < DimensionsViewsLength; j++)
                     {
                         newVN = DimensionsViewNames[Convert.ToInt32(j)];
-                        // A null cell value would throw at ToString.
-                        object curData = rowInstanceData.GetViewValue(newVN);
+                        // A null cell value is grouped as an empty string.
+                        object curData = rowInstanceData.GetViewValue(newVN) ?? string.Empty;
                         if (_rowsField.ContainsKey(newVN))
                         {
                             if (rowDim == null)
