@@ -147,11 +147,12 @@ namespace Norvano.VW.RT.Web.Controls.Data
         /// <returns>List(long)</returns>
         public List<long> GetRootNodes()
         {
-            // A node with no parent is a root; placeholders whose own rows were never read also
-            // count, with instance 0.
+            // A node with no parent is a root; placeholders whose own rows were never read are
+            // skipped, as their instance does not hold their node id.
             if (_treeData != null)
                 return (from pn in _treeData
                         where string.IsNullOrEmpty(pn.Value.ParentNodeId)
+                            && string.CompareOrdinal(GetNodeId(pn.Value.NodeInstance), pn.Key) == 0
                         select pn.Value.NodeInstance).ToList<long>();
 
             return null;
