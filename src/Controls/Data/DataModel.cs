@@ -489,7 +489,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
             // Appends at most one row per call. Rows are expected to be filled in order: for
             // example, with 3 rows present, a call for index 3 adds the fourth row, and that row
             // is then written below.
-            if (this._rowInstance.Count == 0 || this._rowInstance.Count < instance)
+            if (this._rowInstance.Count == 0 || this._rowInstance.Count <= instance)
             {
                 this._rowInstance.Add(new RowInstanceData(instance));
             }
@@ -643,7 +643,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
                 // An empty cell in a list-backed view without an empty choice, or in a checkbox
                 // view, is filled with the default on read. The read therefore writes to the row
                 // and may append a row.
-                if (this._rowInstance.Count != 0 || this._rowInstance.Count > instance)
+                if (this._rowInstance.Count != 0 && this._rowInstance.Count > instance)
                 {
                     viewData = this._rowInstance[Convert.ToInt32(instance)].GetViewValue(viewName);
                     // An empty value is kept as it is when the list contains an empty entry,
@@ -835,13 +835,13 @@ namespace Norvano.VW.RT.Web.Controls.Data
                 {
                     defaultValue = this.ContextData["CCT_OFF_STATE_VALUE"].ToString();
                 }
-                else if (this._viewinfo[viewName].ColumnType == (ViewType)Enum.Parse(typeof(ViewType), "combobox") && !string.IsNullOrEmpty(this.ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString()))
+                else if (this._viewinfo[viewName].ColumnType == (ViewType)Enum.Parse(typeof(ViewType), "combobox") && !string.IsNullOrEmpty(Convert.ToString(this.ContextData["CCT_DEFAULT_VALUE_" + viewName])))
                 {
                     defaultValue = this.ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString();
                 }
                 else if (this._viewinfo[viewName].ColumnType == (ViewType)Enum.Parse(typeof(ViewType), "checkbox"))
                 {
-                    if (!string.IsNullOrEmpty(this.ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString()))
+                    if (!string.IsNullOrEmpty(Convert.ToString(this.ContextData["CCT_DEFAULT_VALUE_" + viewName])))
                     {
                         defaultValue = this.ContextData["CCT_DEFAULT_VALUE_" + viewName].ToString();
                     }
