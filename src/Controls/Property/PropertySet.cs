@@ -181,7 +181,7 @@ namespace Norvano.VW.RT.Web.Controls.Property
                             this.Initializable = false;
                         }
                     }
-                    else if ((this._propertyList.Where(type => type.Name == PropertyNames.Visible && type.Value == "n" && type.Setter == PropertySetter.System).Count() == 0))
+                    else if ((this._propertyList.Where(type => type.Name == PropertyNames.Visible && type.Value == "n" && (type.Setter == PropertySetter.System || (setter == PropertySetter.Application && type.Setter != PropertySetter.Application))).Count() == 0))
                     {
                         this.ReRenderable = true;
                         this.Renderable = true;
