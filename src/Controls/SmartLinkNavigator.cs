@@ -134,9 +134,10 @@ namespace Norvano.VW.RT.Web.Controls
                         _pageStartIndex = 1;
                         break;
                     case "navprev":
-                        // No lower or upper bound is applied here, so the page start can move
-                        // outside the range 1 to the instance count.
+                        // The page start is kept at 1 or above.
                         _pageStartIndex -= _pagingSize;
+                        if (_pageStartIndex < 1)
+                            _pageStartIndex = 1;
                         break;
                     case "navnext":
                         _pageStartIndex += _pagingSize;
