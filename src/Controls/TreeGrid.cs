@@ -389,10 +389,10 @@ namespace Norvano.VW.RT.Web.Controls
                     String visibleSetStartIndex_Attr = controlElem.GetAttribute("vsi");
                     String row_Index_Attribute = controlElem.GetAttribute("ri");
                     // HLP_CURRENTROW is recomputed only when the posted row index differs from
-                    // "cr". This conversion throws when "cr" is empty and "ri" is present.
+                    // "cr". An empty "cr" counts as a difference.
                     if (controlElem.GetAttribute("vsi") != string.Empty
                         && controlElem.GetAttribute("ri") != string.Empty
-                        && Convert.ToInt64(row_Index_Attribute) != Convert.ToInt64(curr_row))
+                        && (curr_row == string.Empty || Convert.ToInt64(row_Index_Attribute) != Convert.ToInt64(curr_row)))
                     {
                         // The row index is relative to the scroll window. Example: vsi = 11 and ri
                         // = 3 give absolute row 13.
@@ -471,9 +471,9 @@ namespace Norvano.VW.RT.Web.Controls
                         ViewInfo chkViewInfo = _dataModel.GetViewInfo(chkAllViewName);
                         for (int row = 0; row <= numInstances; row++)
                         {
-                            // The updatable test uses the last row index (numInstances - 1) for
-                            // every row in the loop, not the row being written.
-                            if (chkViewInfo.ColumnType == ViewType.checkbox && chkViewInfo.Visible && _dataModel.IsRowUpdatable((numInstances - 1)))
+                            // The updatable test uses the row being written. Row 0 keeps the last
+                            // row index (numInstances - 1).
+                            if (chkViewInfo.ColumnType == ViewType.checkbox && chkViewInfo.Visible && _dataModel.IsRowUpdatable(((row > 0 ? row : numInstances) - 1)))
                             {
                                 SetControlValue("modeflag", string.Empty, row);
                                 SetControlValue(chkAllViewName, chkValue, row);
@@ -1990,7 +1990,7 @@ namespace Norvano.VW.RT.Web.Controls
                 // and the error is wrapped.
                 Math.DivRem(nPages, _noOfVisibleRows, out rem);
 
-                if (rem > 0)
+                if (rem > 0 || nPages == 0)
                 {
                     _curPageIndex = ((nPages / _noOfVisibleRows) * _noOfVisibleRows) + 1;
                 }
