@@ -386,6 +386,7 @@ namespace Norvano.VW.RT.Web.Core
                     return;
 
                 RenderControlProperties(stateContent, tabName, nodeScreenInfo);
+                RenderLayoutControlProperties(stateContent, tabName, nodeScreenInfo);
 
                 // Every "tab" element under a non-"ctrls" category gets its own layout render
                 // pass, with that tab's name as the filter. Main-page items and items on any
