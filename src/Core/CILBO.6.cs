@@ -248,7 +248,7 @@ namespace Norvano.VW.RT.Web.Core
             }
             catch (System.Exception ex)
             {
-                LogTraceException(tracemessage, "CILBO-FMO-10", ex);
+                TraceLogger.WriteError(TraceLogger.ILActSwitch, _traceCategory, string.Format("{0} - {1}", tracemessage, ex.Message));
                 throw;
             }
         }
