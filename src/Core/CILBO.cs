@@ -471,9 +471,8 @@ namespace Norvano.VW.RT.Web.Core
         }
 
         /// <summary>
-        /// Same walk as InitializeControls, for layout elements. Unlike there, the tab is used
-        /// without a null check, so a non-base layout element on a base page makes AddLayoutControl
-        /// throw a NullReferenceException.
+        /// Same walk as InitializeControls, for layout elements. As there, a non-base layout
+        /// element on a base page gets an identity but is not attached to any tab.
         /// </summary>
         protected void InitializeLayoutControls()
         {
@@ -521,7 +520,10 @@ namespace Norvano.VW.RT.Web.Core
                                                                                          SetIdentity(
                                             sLytCtrlAttribs.ControlName);
 
-                                        tabControl.AddLayoutControl(sLytCtrlAttribs.ControlName);
+                                        if (tabControl != null)
+                                        {
+                                            tabControl.AddLayoutControl(sLytCtrlAttribs.ControlName);
+                                        }
                                     }
                                 }
                             }
