@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
@@ -124,7 +125,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                       while (sharestringReader.Read()) {
                           if (sharestringReader.ElementType == typeof(SharedStringItem)) {
                               SharedStringItem ssi = (SharedStringItem)sharestringReader.LoadCurrentElement();
-                              lstShareString.Add(ssi.Text.Text);
+                              lstShareString.Add(ssi.Text != null ? ssi.Text.Text : ssi.InnerText);
 
                           }
                       }
@@ -230,7 +231,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                                       // double.Parse throws on non-numeric inline text.
                                                       // The outer handler then returns that exception's
                                                       // message instead of the positional one.
-                                                      DateTime dt = DateTime.FromOADate(double.Parse(style));
+                                                      DateTime dt = DateTime.FromOADate(double.Parse(style, CultureInfo.InvariantCulture));
                                                       style = ConvertDateToRawFormat(dt, isDateTime);
                                                   }
                                                   DateTime result;
@@ -250,7 +251,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               // user's time format.
                                               if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "time") == 0) {                                               
                                                   double time=0;
-                                                  if (double.TryParse(style, out time)) {
+                                                  if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time)) {
                                                       style = TimeSpan.FromDays(time).ToString();
                                                   }
                                                   else {
@@ -268,7 +269,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               // current culture, so 2.5 is stored as "2.50000000".
                                               if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "decimal") == 0) {
                                                   double decimalvalue;                                              
-                                                  if (double.TryParse(style, out decimalvalue)) {
+                                                  if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimalvalue)) {
                                                       style = string.Format("{0:F8}", decimalvalue);
                                                   }
                                                   else {
@@ -338,10 +339,10 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                           }                                        
                                           if (string.CompareOrdinal(sCColumnName, cellcolumn) == 0)
                                           {
-                                            if (_viewinfo[viewnames[count].ToString()].Visible || _viewinfo[viewnames[count].ToString()].ColumnType != ViewType.combobox)
+                                            if (string.CompareOrdinal(viewnames[count].ToString(), "deleteflag") == 0 || _viewinfo[viewnames[count].ToString()].Visible || _viewinfo[viewnames[count].ToString()].ColumnType != ViewType.combobox)
                                             {
                                               outputDebugString.WriteLine("Cell Looping ActualColumnName : " + sCColumnName + "Current Column Name :" + cellcolumn);
-                                              CellFormat cf = (CellFormat)_myDoc.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.ElementAt(Convert.ToInt32(c.StyleIndex.ToString()));
+                                              CellFormat cf = (CellFormat)_myDoc.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.ElementAt(c.StyleIndex != null ? Convert.ToInt32(c.StyleIndex.ToString()) : 11);
                                               uint format = cf.NumberFormatId;
                                               style = GetCellValue(c, rowindex);
                                               #region Data Validation
@@ -361,7 +362,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                                   else
                                                   {
                                                     bool isDateTime = string.CompareOrdinal(custViewInfo[count].DataType, "datetime") == 0 ? true : false;
-                                                    DateTime dt = DateTime.FromOADate(double.Parse(style));
+                                                    DateTime dt = DateTime.FromOADate(double.Parse(style, CultureInfo.InvariantCulture));
                                                     style = ConvertDateToRawFormat(dt, isDateTime);
                                                   }
                                                   DateTime result;
@@ -375,7 +376,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "time") == 0)
                                               {
                                                 double time = 0;
-                                                if (double.TryParse(style, out time))
+                                                if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time))
                                                 {
                                                   style = TimeSpan.FromDays(time).ToString();
                                                 }
@@ -396,7 +397,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               if (count > 1 && format > 0 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "decimal") == 0)
                                               {
                                                 double decimalvalue;
-                                                if (double.TryParse(style, out decimalvalue))
+                                                if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimalvalue))
                                                 {
                                                   style = Convert.ToDecimal(decimalvalue.ToString()).ToString();
                                                 }
