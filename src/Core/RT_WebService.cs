@@ -115,9 +115,10 @@ namespace Norvano.VW.RT.Web.Core {
             }
          }
             // The search starts at the top, so the newest matching copy wins.
+            string searchName = activityName.StartsWith("session::", StringComparison.CurrentCultureIgnoreCase) ? activityName.Substring(9) : activityName;
             for (int i = m_vectILBOs.Count-1; i >=0 ; i--)
             {
-                if (((UIWindow.CILBOObject )m_vectILBOs[i]).m_bstActivityName == activityName && ((UIWindow.CILBOObject)m_vectILBOs[i]).m_bstILBOCode == ilboCode)
+                if (((UIWindow.CILBOObject )m_vectILBOs[i]).m_bstActivityName == searchName && ((UIWindow.CILBOObject)m_vectILBOs[i]).m_bstILBOCode == ilboCode)
                 {
                      return ((UIWindow.CILBOObject)m_vectILBOs[i]).m_smpILBO;
                 }
@@ -240,12 +241,12 @@ namespace Norvano.VW.RT.Web.Core {
                           if (pinstanceId > 1)
                           {
                               RemoveSubscriptionEx(activityName, ilboCode, pinstanceId);
-                              ((IActivityEx)m_mapEDKActivities[activityName]).DisposeILBOEx(ilboCode, pinstanceId - 1);
+                              ((IActivityEx)(m_mapEDKActivities[activityName] ?? m_mapActivities[activityName])).DisposeILBOEx(ilboCode, pinstanceId - 1);
                           }
                           else
                           {
                               RemoveSubscription(activityName, ilboCode);
-                              ((IActivity)m_mapEDKActivities[activityName]).DisposeILBO(ilboCode);
+                              ((IActivity)(m_mapEDKActivities[activityName] ?? m_mapActivities[activityName])).DisposeILBO(ilboCode);
                           }
 
                       }
@@ -1063,7 +1064,8 @@ namespace Norvano.VW.RT.Web.Core {
                                for (int i = 1; i <= selectedRows; i++)
                                {
                                    bool bExited = false;
-                                   foreach (object value in (ArrayList) ((Hashtable)((Hashtable)m_pobjCurrSubLink.m_mapSubscribeData[FlowAttribute.flowOut])[ctrlKey]).Values)
+                                   foreach (ArrayList subDataList in ((Hashtable)((Hashtable)m_pobjCurrSubLink.m_mapSubscribeData[FlowAttribute.flowOut])[ctrlKey]).Values)
+                                   foreach (object value in subDataList)
                                    {
                                        if (i > childILBO.GetDataItemInstances(m_pobjCurrSubLink.m_bstLinkID, ((UIWindow.CSubData)value).m_bstDataitem))
                                        {
