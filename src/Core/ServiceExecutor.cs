@@ -801,6 +801,7 @@ namespace Norvano.VW.RT.Web.Core
                     else
                     {
                         TraceLogger.WriteInfo(TraceLogger.ILSESwitch, _traceCategory, "Sending data to Transport Layer.");
+                        outMTDInBytes = null;
                         _clientCommunicator.ProcessMTDWTR(sTD, routerKey, (string)IContextObj.GetContextValue("SCT_SESSIONTOKEN"), ref m_sOutTD);
                     }
                 }
