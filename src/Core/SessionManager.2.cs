@@ -1139,32 +1139,22 @@ namespace Norvano.VW.RT.Web.Core
                             {
                                 if ((bAuditActivitySession = (string)smpILBO.GetContextValue("ICT_HELPTASK_TYPE") == "NOTHELP") == true)
                                 {
-                                    XmlElement oRequestElement = (XmlElement)m_XMLRequestDocument.SelectSingleNode("trqi/scri");
-                                    if (oRequestElement != null)
+                                    IServiceExecutor serviceExecutor = new ServiceExecutor();
+                                    ISecurityBroker secBroker = (ISecurityBroker)serviceExecutor;
+                                    // Check for Task Security
+                                    if (!secBroker.IsActivityTaskAuthorized(
+                                        (string)smpILBO.GetContextValue("ICT_COMPONENTNAME"),
+                                        sActivityName,
+                                        (string)smpILBO.GetContextValue("ICT_LAUNCHINGOU"),
+                                        sILBOCode,
+                                        sEventName))
                                     {
-                                        if (oRequestElement.GetAttribute("ILBOType") != "Zoom")
-                                        {
-                                            if (oRequestElement.GetAttribute("TaskType").ToLower() == "trans" || oRequestElement.GetAttribute("TaskType").ToLower() == "submit" || oRequestElement.GetAttribute("TaskType").ToLower() == "link" || oRequestElement.GetAttribute("TaskType").ToLower() == "nonmandatorylink")
-                                            {
-                                                IServiceExecutor serviceExecutor = new ServiceExecutor();
-                                                ISecurityBroker secBroker = (ISecurityBroker)serviceExecutor;
-                                                // Check for Task Security
-                                                if (!secBroker.IsActivityTaskAuthorized(
-                                                    (string)smpILBO.GetContextValue("ICT_COMPONENTNAME"),
-                                                    sActivityName,
-                                                    (string)smpILBO.GetContextValue("ICT_LAUNCHINGOU"),
-                                                    sILBOCode,
-                                                    sEventName))
-                                                {
-                                                    m_IMessage.AddMessage("SM00123", "User does not have the permission to perform this task", "APP", "RVWILSessionManager", "5");
-                                                    break;
-                                                }
-
-                                                secBroker = null;
-                                                serviceExecutor = null;
-                                            }
-                                        }
+                                        m_IMessage.AddMessage("SM00123", "User does not have the permission to perform this task", "APP", "RVWILSessionManager", "5");
+                                        break;
                                     }
+
+                                    secBroker = null;
+                                    serviceExecutor = null;
                                 }
                             }
 
