@@ -485,11 +485,13 @@ namespace Norvano.VW.RT.Web.Core
                 if (string.CompareOrdinal(securityCheckValue, "TRUE") == 0)
                 {
                     VWSecurityStateContext context = new VWSecurityStateContext(this.GetContextValue("SCT_SESSIONTOKEN") as string, roleName, ouId, this.GetContextValue("SCT_LOGINLANGID") as string, componentName, activityName, ilboName);
-                    // This executor is never disposed here, unlike the using block in
-                    // GetAllBPCInfo.
-                    ISecurityBroker securityBroker = new ServiceExecutor();
-                    string state = securityBroker.GetSecurityState(context); 
-                    return state;
+                    // This executor is disposed by the using block, as in GetAllBPCInfo.
+                    using (IServiceExecutor serviceExecutor = new ServiceExecutor())
+                    {
+                        ISecurityBroker securityBroker = (ISecurityBroker)serviceExecutor;
+                        string state = securityBroker.GetSecurityState(context); 
+                        return state;
+                    }
                 }
 
                 return string.Empty; 
