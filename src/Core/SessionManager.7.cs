@@ -266,6 +266,7 @@ namespace Norvano.VW.RT.Web.Core
                     if (ex.Message == "TSK_APP_ERROR")
                     {
                         SetAsyncException(new Norvano.VW.RT.Web.Core.VWException.VWLaunchException("TSK_APP_ERROR"));
+                        return;
                     }
                     else
                     {
