@@ -91,15 +91,14 @@ public partial class SessionManager : ISessionManager, IActionHandler, IScreenOb
                     sPersonalizationFilePath = HttpContext.Current.Server.MapPath(String.Format("../preferences/{0}_preferences.xml", (string)GetContextValue("SCT_LOGINUSER")));
                 }
 				
-				// Any failure here falls through to a fresh document: a missing file, a missing
-				// directory or malformed XML. A corrupt preferences file is therefore silently
-				// replaced on the next save.
+				// A failure here falls through to a fresh document only when the file does not
+				// exist. An existing file that cannot be read or parsed is reported and left as it
+				// is.
 				oPersonalizationDocument.Load(sPersonalizationFilePath);
 			}
 			//Catch: Create new Personalization XML document
-			catch (Exception)
+			catch (FileNotFoundException)
 			{
-				
 				// The new document must have the shape pi/ai, because the code below takes the
 				// first child of the root as the activity container.
 				XmlElement oRootElement = oPersonalizationDocument.CreateElement("pi");
