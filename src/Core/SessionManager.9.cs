@@ -602,7 +602,7 @@ namespace Norvano.VW.RT.Web.Core
                             
                         }
                     }
-                    return cacheItem.Item;
+                    return cacheItem == null ? null : cacheItem.Item;
                 }
                 else
                 {
@@ -690,7 +690,7 @@ namespace Norvano.VW.RT.Web.Core
                             if (custSubType == "userinterface")
                                 ConfigData.LauncherUIName = ReportCustomData.Items[i].Value.ToString().ToLower();
 
-                            if ((ConfigData.LauncherUIName != string.Empty) && (ConfigData.LauncherActivityName != string.Empty) && (ConfigData.LauncherUIName != string.Empty))
+                            if ((ConfigData.LauncherUIName != string.Empty) && (ConfigData.LauncherActivityName != string.Empty) && (ConfigData.LauncherName != string.Empty))
                                 bLauncherFound = true;
                         }
                         break;
