@@ -196,15 +196,17 @@ namespace Norvano.VW.RT.Web.Tests
                 rows[2].Elements<Cell>().ElementAt(2).CellValue = new CellValue("changed");
                 rows[3].Elements<Cell>().First().CellValue = new CellValue("D");
                 rows[4].Parent.Append(new Row(Cell("A6", "I"), Cell("B6", "No"), Cell("C6", "new"), Cell("D6", "9"), Cell("E6", "9.5")) { RowIndex = 6 });
+                // A row with a blank mode flag, whose cells carry no style.
+                rows[4].Parent.Append(new Row(Cell("B7", "No"), Cell("C7", "plain"), Cell("D7", "4")) { RowIndex = 7 });
             });
             XElement imported = XDocument.Parse(Encoding.UTF8.GetString(Raw(browser, "op=import&act=sampleact&ilbo=sampleilbo&control=grdlines", edited))).Root;
             Assert.Equal("1", (string)imported.Attribute("ok"));
-            Assert.Equal(new[] { "changed", "item3", "new" }, Column(imported));
-            Assert.Equal(new[] { "1", "3", "9" }, Column(imported, "qty"));
+            Assert.Equal(new[] { "changed", "item3", "new", "plain" }, Column(imported));
+            Assert.Equal(new[] { "1", "3", "9", "4" }, Column(imported, "qty"));
             // A new export lists the deleted row first, then the live rows.
             string[] items = null;
             Edit(Export(browser), rows => items = rows.Skip(2).Select(r => r.Elements<Cell>().ElementAt(2).CellValue.Text).ToArray());
-            Assert.Equal(new[] { "item2", "changed", "item3", "new" }, items);
+            Assert.Equal(new[] { "item2", "changed", "item3", "new", "plain" }, items);
 
             byte[] bad = Edit(Export(browser), rows => rows[2].ReplaceChild(Cell("D3", "abc"), rows[2].Elements<Cell>().ElementAt(3)));
             imported = XDocument.Parse(Encoding.UTF8.GetString(Raw(browser, "op=import&act=sampleact&ilbo=sampleilbo&control=grdlines", bad))).Root;
