@@ -367,7 +367,7 @@ namespace Norvano.VW.RT.Web.Controls
 
                         for (int _ctr = 0; _ctr <= _numInstances; _ctr++)
                         {
-                            if (_checkBoxView.ColumnType == ViewType.checkbox && _checkBoxView.Visible && _dataModel.IsRowUpdatable(_numInstances - 1) == true)
+                            if (_checkBoxView.ColumnType == ViewType.checkbox && _checkBoxView.Visible && _dataModel.IsRowUpdatable((_ctr > 0 ? _ctr : _numInstances) - 1) == true)
                             {
                                 // A counter value of 0 resolves through the current-row fallback
                                 // in SetControlValue, not to a row 0.
