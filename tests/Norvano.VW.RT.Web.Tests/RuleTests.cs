@@ -124,7 +124,8 @@ namespace Norvano.VW.RT.Web.Tests
             XDocument opened = browser.Send("tskstdscreeninit", null, Screen);
             Assert.Equal("Main", (string)opened.Root.Element("epi").Element("Preferences").Element("Tabs").Element("Tab").Attribute("Name"));
 
-            browser.Send("tskstdsavepersonalization", "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci/></scri><pi><ci><c n=\"grdlines\" ct=\"RSGrid\"><vws><vw n=\"qty\" wi=\"80\"/></vws></c></ci></pi></trqi>", Screen);
+            const string width = "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci/></scri><pi><ci><c n=\"grdlines\" ct=\"RSGrid\"><vws><vw n=\"qty\" wi=\"80\"/></vws></c></ci></pi></trqi>";
+            browser.Send("tskstdsavepersonalization", width, Screen);
             string file = Path.Combine(SiteFixture.Root, "site", "Preferences", "Norvano", "demo_preferences.xml");
             Assert.Equal("80", (string)XDocument.Load(file).Descendants("vw").Single().Attribute("wi"));
             XElement pi = browser.Send("tskstdscreeninit", null, Screen).Root.Element("pi");
@@ -133,6 +134,11 @@ namespace Norvano.VW.RT.Web.Tests
             browser.Send("tskstdremovepersonalization", Empty, Screen);
             Assert.Empty(XDocument.Load(file).Descendants("vw"));
             Assert.Null(browser.Send("tskstdscreeninit", null, Screen).Root.Element("pi"));
+
+            // A preferences file that does not parse is reported and kept as it is.
+            File.WriteAllText(file, "<pi><ai>");
+            Assert.NotEmpty(browser.Send("tskstdsavepersonalization", width, Screen).Root.Element("mi").Elements());
+            Assert.Equal("<pi><ai>", File.ReadAllText(file));
             File.Delete(file);
         }
 
