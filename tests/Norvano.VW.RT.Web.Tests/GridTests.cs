@@ -238,6 +238,25 @@ namespace Norvano.VW.RT.Web.Tests
         }
 
         [Fact]
+        public void TreeGridLeavesOutRowsUnderAMissingParentAndTakesAnEmptyCurrentRow()
+        {
+            const string tree = "comp=SAMPLE&act=treeact&ilbo=treeilbo&type=2";
+            Func<string, string, string> post = (attributes, inner) => Browser.Scri("<c n=\"trgtasks\"" + attributes + ">" + inner + "</c>");
+            Browser browser = new Browser(_site).SignedIn();
+            browser.Send("tskstdlaunch", null, tree);
+            browser.Send("tskstdscreeninit", post("", ""), tree);
+            string[,] rows = { { "A", "", "1" }, { "A1", "A", "0" }, { "C", "Z", "0" } };
+            string posted = string.Concat(Enumerable.Range(0, 3).Select(i => $"<i rn=\"{i + 1}\"><v n=\"nid\" v=\"{rows[i, 0]}\"/><v n=\"pnid\" v=\"{rows[i, 1]}\"/><v n=\"ex\" v=\"{rows[i, 2]}\"/></i>"));
+            XElement loaded = Grid(browser.Send("tskstdhome&control=trgtasks", post("", "<id>" + posted + "</id>"), tree), "trgtasks");
+            Assert.Equal("2", (string)loaded.Attribute("tr"));
+            Assert.Equal(new[] { "A", "A1" }, loaded.Descendants("tn").Select(n => (string)n.Attribute("nid")));
+
+            XDocument answer = browser.Send("tskstdhome&control=trgtasks", post(" cr=\"\" vsi=\"1\" ri=\"2\"", ""), tree);
+            Assert.Empty(answer.Root.Element("mi").Elements());
+            Assert.Equal("2", (string)Grid(answer, "trgtasks").Attribute("tr"));
+        }
+
+        [Fact]
         public void PivotGridTotalsTheRowsAndDrillsDown()
         {
             const string pivot = "comp=SAMPLE&act=pivotact&ilbo=pivotilbo&type=2";
