@@ -123,6 +123,10 @@ namespace Norvano.VW.RT.Web.Tests
             Assert.Equal("Pin", Value(step, "txtitem"));
             Assert.Equal("7", Value(step, "txtqty"));
             Assert.Equal("3", (string)step.Descendants("inf").Single().Attribute("ci"));
+
+            // The previous page from the first one stays on the first.
+            XDocument previous = browser.Send("tskstdinstancenav", "<trqi><scri fc=\"\" ihsp=\"0\" ivsp=\"0\"><ci/><nbi><mtr act=\"navprev\"/></nbi></scri></trqi>", Screen("zoomilbo"));
+            Assert.Equal("1", (string)previous.Descendants("inf").Single().Attribute("psi"));
         }
 
         [Fact]
