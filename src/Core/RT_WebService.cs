@@ -267,7 +267,7 @@ namespace Norvano.VW.RT.Web.Core {
                   catch (Exception exe)
                   {
                       // Removing the ILBOObject 
-                      //Nonrecurring defect fix. Incase of any exception we need to dispose the cilbobject from vector ilbos
+                      //Incase of any exception we need to dispose the cilbobject from vector ilbos
 
                       m_vectILBOs.RemoveAt(m_vectILBOs.Count - 1);
 

@@ -909,7 +909,6 @@ namespace Norvano.VW.RT.Web.Core
                                 smpILBO.GetScreenData(sTabName, oScriTag);
                                 oiAsyncILBO = smpILBO as IAsyncILBO;
 
-                                // FIX for Smart link PostData service execution issue 
                                 if (oiAsyncILBO != null)
                                 {
                                     

@@ -7,7 +7,7 @@ using Xunit;
 namespace Norvano.VW.RT.Web.Tests
 {
     /// <summary>
-    /// Rules, state and personalisation (issue 7) on the rule screen SAMPLE/ruleact/ruleilbo, whose
+    /// Rules, state and personalisation on the rule screen SAMPLE/ruleact/ruleilbo, whose
     /// rule, state and preference files are in site/Personalization, site/State and site/Preferences.
     /// </summary>
     [Collection("site")]

@@ -93,7 +93,7 @@ namespace Norvano.VW.RT.Web.Core.Controls.LayoutControls
         /// <summary>
         /// Validates authorization
         /// </summary>
-        // # Issue : 32075935 - No need to render header, footer, link, and section it not authorized.
+        // No need to render header, footer, link, and section it not authorized.
         public bool IsAuthorized
         {
             get 
