@@ -143,10 +143,10 @@ namespace Norvano.VW.RT.Web.Controls
                         XmlDocument ownerDocument = controlInfoNode.OwnerDocument;
                         // Any existing node for this control is removed first so the output holds
                         // only one "c" element per control name.
-                        XmlNode newChild = controlInfoNode.SelectSingleNode("c[@n=\"" + this._controlName + "\"]");
-                        if (newChild != null)
+                        XmlNode existingNode = controlInfoNode.SelectSingleNode("c[@n=\"" + this._controlName + "\"]");
+                        if (existingNode != null)
                         {
-                            controlInfoNode.RemoveChild(newChild);
+                            controlInfoNode.RemoveChild(existingNode);
                         }
                         XmlElement element = ownerDocument.CreateElement("c");
                         controlInfoNode.AppendChild(element);

@@ -2270,12 +2270,12 @@ namespace Norvano.VW.RT.Web.Controls
                 XmlElement xmlElt = xmlDomDoc.CreateElement("ld");
                 xmlControlElt.SetAttribute("n", _controlName);
                 xmlControlElt.SetAttribute("v", "");
-                bool blnAlpbhaNumSearch = false;
+                bool searchAll = false;
                 // This exact filter value switches on match-everything for char columns. Any other
                 // value is used as a prefix or a date range.
                 if (filterValue == "ä¼ä")
                 {
-                    blnAlpbhaNumSearch = true;
+                    searchAll = true;
                 }
 
                 XmlElement smpDocElt, modeFlagChildElt1;
@@ -2342,7 +2342,7 @@ namespace Norvano.VW.RT.Web.Controls
                                 // For char and other non-date types, the match is a
                                 // case-insensitive prefix match. Matched columns are written as vw
                                 // children.
-                                if (blnAlpbhaNumSearch || (listData.Length >= filterValue.Length && (string.Compare(listData.Substring(0, filterValue.Length), filterValue, true)) == 0))
+                                if (searchAll || (listData.Length >= filterValue.Length && (string.Compare(listData.Substring(0, filterValue.Length), filterValue, true)) == 0))
                                 {
                                     smpDocChildElt = xmlDomDoc.CreateElement("r");
                                     xmlElt.AppendChild(smpDocChildElt);

@@ -386,10 +386,10 @@ namespace Norvano.VW.RT.Web.Controls
                     XmlElement pdRowsNode = xmlDomDoc.CreateElement("rl");
                     pdColsNode.AppendChild(pdRowsNode);
                     XmlElement pdRowItem = null;
-                    foreach (ViewInfo viewData in this._dataModel.Rows)
+                    foreach (ViewInfo rowView in this._dataModel.Rows)
                     {
                         pdRowItem = xmlDomDoc.CreateElement("vw");
-                        pdRowItem.SetAttribute("n", viewData.ViewName);
+                        pdRowItem.SetAttribute("n", rowView.ViewName);
                         pdRowItem.SetAttribute("cap", string.Empty);
                         pdRowsNode.AppendChild(pdRowItem);
                     }
@@ -2404,11 +2404,11 @@ namespace Norvano.VW.RT.Web.Controls
         {
             sMethodName = "MoveBeyondLastPage()";
             TraceLogger.Write(TraceLogger.ILMLSwitch, _traceCategory, sMethodName);
-            long pageRows = GetNumInstances();
+            long totalRows = GetNumInstances();
 
             // Places the page start one past the last full page. For example, 30 rows over 15
             // gives 31, an empty page ready for appending.
-            _curPageIndex = ((pageRows / _noOfVisibleRows) * _noOfVisibleRows + 1);
+            _curPageIndex = ((totalRows / _noOfVisibleRows) * _noOfVisibleRows + 1);
         }
         catch (Exception ex)
         {
@@ -2429,7 +2429,7 @@ namespace Norvano.VW.RT.Web.Controls
         Int64 _endPos;
         string searchResult;
         bool searchWrapperFlag;
-        Int32 searchswitch;
+        Int32 rowNo;
         Int64 _newVisibleSetStart;
 
         try
@@ -2449,44 +2449,44 @@ namespace Norvano.VW.RT.Web.Controls
             // "0" means every visible view; any other value names a single view.
             if (viewName == "0") // search in All Views
             {
-                for (searchswitch = (int)_startPos; searchswitch <= _endPos; searchswitch++)
+                for (rowNo = (int)_startPos; rowNo <= _endPos; rowNo++)
                 {
                     foreach (ViewInfo view in _dataModel.Views.Values)
                     {
                         if (view.Visible)
                         {
-                            searchResult = Norvano.VW.RT.Web.Utility.VWDataformat.ApplyUserFormat(_dataModel.GetViewData(searchswitch - 1, view.ViewName), _dataModel.GetDataType(view.ViewName));
+                            searchResult = Norvano.VW.RT.Web.Utility.VWDataformat.ApplyUserFormat(_dataModel.GetViewData(rowNo - 1, view.ViewName), _dataModel.GetDataType(view.ViewName));
                             if (searchResult != null)
                             {
                                 if (searchResult.ToUpper().IndexOf(searchFilter.ToUpper()) != -1)
                                 {
                                     //paging logic for Add and Prev Buttons
-                                    MoveToRow(searchswitch + _pageRowCount - 1);
+                                    MoveToRow(rowNo + _pageRowCount - 1);
                                     // Keeps the visible set from running past the end: the start
                                     // is capped at _endPos-_pageRowCount+1.
-                                    if (searchswitch > (_endPos - _pageRowCount + 1))
+                                    if (rowNo > (_endPos - _pageRowCount + 1))
                                     {
                                         _newVisibleSetStart = _endPos - _pageRowCount + 1;
                                     }
                                     else
                                     {
-                                        _newVisibleSetStart = searchswitch;
+                                        _newVisibleSetStart = rowNo;
                                     }
 
                                     _visibleSetStartIndex = _newVisibleSetStart;
                                     _dataModel.ContextData["VSCROLL_POS"] = _newVisibleSetStart.ToString();
-                                    resultantRow = searchswitch;
+                                    resultantRow = rowNo;
 
                                     return true;
                                 }
                             }
                         }
                     }
-                    if (searchswitch == _endPos && !searchWrapperFlag)
+                    if (rowNo == _endPos && !searchWrapperFlag)
                     {
                         // Set to 0 so the loop increment restarts at row 1; the flag allows this
                         // wrap only once.
-                        searchswitch = 0;
+                        rowNo = 0;
                         searchWrapperFlag = true;
                     }
                 }
@@ -2497,35 +2497,35 @@ namespace Norvano.VW.RT.Web.Controls
                 ViewInfo view = _dataModel.GetViewInfo(viewName);
                 if (view.Visible)
                 {
-                    for (searchswitch = (int)_startPos; searchswitch <= _endPos; searchswitch++)
+                    for (rowNo = (int)_startPos; rowNo <= _endPos; rowNo++)
                     {
-                        searchResult = Norvano.VW.RT.Web.Utility.VWDataformat.ApplyUserFormat(_dataModel.GetViewData(searchswitch - 1, view.ViewName), _dataModel.GetDataType(view.ViewName));
+                        searchResult = Norvano.VW.RT.Web.Utility.VWDataformat.ApplyUserFormat(_dataModel.GetViewData(rowNo - 1, view.ViewName), _dataModel.GetDataType(view.ViewName));
                         if (searchResult != null)
                         {
                             if (searchResult.ToUpper().IndexOf(searchFilter.ToUpper()) != -1)
                             {
                                 //paging logic for Add and Prev Buttons
-                                MoveToRow(searchswitch + _pageRowCount - 1);
-                                if (searchswitch > (_endPos - _pageRowCount + 1))
+                                MoveToRow(rowNo + _pageRowCount - 1);
+                                if (rowNo > (_endPos - _pageRowCount + 1))
                                 {
                                     _newVisibleSetStart = _endPos - _pageRowCount + 1;
                                 }
                                 else
                                 {
-                                    _newVisibleSetStart = searchswitch;
+                                    _newVisibleSetStart = rowNo;
                                 }
 
                                 _visibleSetStartIndex = _newVisibleSetStart;
                                 _dataModel.ContextData["VSCROLL_POS"] = _newVisibleSetStart.ToString();
-                                resultantRow = searchswitch;
+                                resultantRow = rowNo;
                                 return true;
                             }
 
                             // In the single-view search, the wrap happens only when the last row's
                             // formatted value is non-null.
-                            if (searchswitch == _endPos && !searchWrapperFlag)
+                            if (rowNo == _endPos && !searchWrapperFlag)
                             {
-                                searchswitch = 0;
+                                rowNo = 0;
                                 searchWrapperFlag = true;
                             }
                         }
@@ -2848,32 +2848,32 @@ namespace Norvano.VW.RT.Web.Controls
             string[] fn = new string[chNum];
             string[] fv = new string[chNum];
             bool[] owr = new bool[chNum];
-            XmlElement defaultConditions;
+            XmlElement defaultField;
 
             //reading the response received into the appropriate fileds
-            XmlElement twigs = (XmlElement)xmlDefaultData.SelectSingleNode("did");
+            XmlElement defaultDataElement = (XmlElement)xmlDefaultData.SelectSingleNode("did");
             //setting default text
             ClearDefaultText();
 
             for (int i = 0; i < chNum; i++)
             {
                 //for each of the default fields received
-                defaultConditions = (XmlElement)twigs.ChildNodes[i];
-                fn[i] = defaultConditions.GetAttribute("n");
-                fv[i] = defaultConditions.GetAttribute("v");
-                owr[i] = (defaultConditions.GetAttribute("owr") == "0" || defaultConditions.GetAttribute("owr") == String.Empty ? false : true);
+                defaultField = (XmlElement)defaultDataElement.ChildNodes[i];
+                fn[i] = defaultField.GetAttribute("n");
+                fv[i] = defaultField.GetAttribute("v");
+                owr[i] = (defaultField.GetAttribute("owr") == "0" || defaultField.GetAttribute("owr") == String.Empty ? false : true);
 
                 //assigning fn and fv values to the same view info in data model
                 _dataModel.SetDefaultValue(fn[i], fv[i], owr[i]);
             }
 
-            if (twigs != null && twigs.GetAttribute("um") == "1")
+            if (defaultDataElement != null && defaultDataElement.GetAttribute("um") == "1")
             {
                 updateAll = true;
             }
 
             //Used to pass this attribute when the has to be return the active lines only.
-            if (twigs != null && twigs.GetAttribute("psr") == "1")
+            if (defaultDataElement != null && defaultDataElement.GetAttribute("psr") == "1")
             {
                 endAll = true;
             }

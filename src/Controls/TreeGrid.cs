@@ -1780,17 +1780,17 @@ namespace Norvano.VW.RT.Web.Controls
 
                 // Walks every stored instance, collapsed ones included. A grid with no rows makes
                 // no calls.
-                long sel = GetNumInstances();
+                long instanceCount = GetNumInstances();
                 if (select)
                 {
-                    for (long i = 1; i <= sel; i++)
+                    for (long i = 1; i <= instanceCount; i++)
                     {
                         SelectRow(i, true);
                     }
                 }
                 else
                 {
-                    for (long i = 1; i <= sel; i++)
+                    for (long i = 1; i <= instanceCount; i++)
                     {
                         SelectRow(i, false);
                     }
@@ -1982,21 +1982,21 @@ namespace Norvano.VW.RT.Web.Controls
                 traceInfo = "MoveLastPage()";
                 System.Diagnostics.Trace.WriteLineIf(m_ILTraceSwitch.TraceInfo, traceInfo, _traceCategory);
 
-                long nPages = GetNumVisibleNodes();
+                long visibleNodeCount = GetNumVisibleNodes();
                 long rem = 0;
 
                 // Example with 10 rows per page: 25 nodes leave a remainder of 5 and give a start
                 // of 21, and 30 nodes give 21 as well. A page size of 0 makes the division throw,
                 // and the error is wrapped.
-                Math.DivRem(nPages, _noOfVisibleRows, out rem);
+                Math.DivRem(visibleNodeCount, _noOfVisibleRows, out rem);
 
-                if (rem > 0 || nPages == 0)
+                if (rem > 0 || visibleNodeCount == 0)
                 {
-                    _curPageIndex = ((nPages / _noOfVisibleRows) * _noOfVisibleRows) + 1;
+                    _curPageIndex = ((visibleNodeCount / _noOfVisibleRows) * _noOfVisibleRows) + 1;
                 }
                 else
                 {
-                    _curPageIndex = (((nPages / _noOfVisibleRows) - 1) * _noOfVisibleRows) + 1;
+                    _curPageIndex = (((visibleNodeCount / _noOfVisibleRows) - 1) * _noOfVisibleRows) + 1;
                 }
             }
             catch (Exception exception)
@@ -2494,10 +2494,10 @@ namespace Norvano.VW.RT.Web.Controls
             xmlControlElt.SetAttribute("n", _controlName);
             xmlControlElt.SetAttribute("v", "");
 
-            bool isPassive = false;
+            bool searchAll = false;
             if (filterValue == "ä¼ä")
             {
-                isPassive = true;
+                searchAll = true;
             }
 
             long instance = 0;
@@ -2571,7 +2571,7 @@ namespace Norvano.VW.RT.Web.Controls
 
                 // An item shorter than the filter never matches in non-passive mode. An empty
                 // filter matches every item.
-                if (isPassive || ((listData.Length >= filterValue.Length) && (string.Compare(listData.Substring(0, filterValue.Length), filterValue, true) == 0)))
+                if (searchAll || ((listData.Length >= filterValue.Length) && (string.Compare(listData.Substring(0, filterValue.Length), filterValue, true) == 0)))
                 {
                     xmlRListElmt = xmlDomDoc.CreateElement("r");
                     ldXmlElmt.AppendChild(xmlRListElmt);

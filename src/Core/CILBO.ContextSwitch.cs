@@ -46,7 +46,7 @@ namespace Norvano.VW.RT.Web.Core
 
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, "OU Loop Binding");
 
-                    int colCnt = uiCtxtSwData.MTAGetRecordCount("rvw-ou");
+                    int ouCount = uiCtxtSwData.MTAGetRecordCount("rvw-ou");
                     string ouInstId = string.Empty;
                     string ouInsText = string.Empty;
                     string roleName = string.Empty;
@@ -57,7 +57,7 @@ namespace Norvano.VW.RT.Web.Core
                     List<string> buffer = new List<string>();
                     // Record pointers on the "rvw-ou" segment are 1-based, so the loop runs from 1
                     // to the record count inclusive.
-                    for (int rowNo = 1; rowNo <= colCnt; rowNo++)
+                    for (int rowNo = 1; rowNo <= ouCount; rowNo++)
                     {
                         uiCtxtSwData.MTASetRecordPtr("rvw-ou", rowNo);
                         ouInstId = uiCtxtSwData.MTAGetFieldValue("rvw-ouinstid");

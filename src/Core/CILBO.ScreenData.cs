@@ -50,7 +50,7 @@ namespace Norvano.VW.RT.Web.Core
             {
                 signature = string.Format("GetScreenData(tabName={0}, XmlNode )", tabName);
                 TraceLogger.Write(TraceLogger.ILActSwitch, _traceCategory, signature);
-                XmlDocument renderer = nodeScreenInfo.OwnerDocument;
+                XmlDocument ownerDoc = nodeScreenInfo.OwnerDocument;
 				
                 #region IEDK9-0
                 XmlElement ilboInfoElement;
@@ -63,8 +63,8 @@ namespace Norvano.VW.RT.Web.Core
                 ISessionManager sessManager = (ISessionManager)HttpContext.Current.Session["SessionManager"];
                 context = sessManager.GetContextObject();
                 IAuthorizedActivitiesAndOULists appstate = sessManager.GetAuthorizedInfoObject();
-                ilboInfoElement = GetIlboInfoElement(renderer, nodeScreenInfo);
-                controlInfoElement = GetControlInfoElement(renderer, nodeScreenInfo);
+                ilboInfoElement = GetIlboInfoElement(ownerDoc, nodeScreenInfo);
+                controlInfoElement = GetControlInfoElement(ownerDoc, nodeScreenInfo);
 
                 // For webVC screens all the extended rendering is skipped, and only focus, scroll
                 // and complete data are written.
@@ -119,7 +119,7 @@ namespace Norvano.VW.RT.Web.Core
                         tabName = "mainpage";
                     }
 
-                    XmlElement dataToolNode = renderer.CreateElement("dti");
+                    XmlElement dataToolNode = ownerDoc.CreateElement("dti");
                     nodeScreenInfo.AppendChild(dataToolNode);
 
                     #endregion
@@ -208,10 +208,10 @@ namespace Norvano.VW.RT.Web.Core
 
                 ISessionManager sessManager = (ISessionManager)HttpContext.Current.Session["SessionManager"];
                 IContext context = sessManager.GetContextObject();
-                XmlDocument renderer = nodeScreenInfo.OwnerDocument;
-                XmlElement ilboInfoElement = GetIlboInfoElement(renderer, nodeScreenInfo);
-                controlInfoElement = GetControlInfoElement(renderer, nodeScreenInfo);
-                XmlElement layoutControlInfoElement = GetLayoutControlInfoElement(renderer, nodeScreenInfo);
+                XmlDocument ownerDoc = nodeScreenInfo.OwnerDocument;
+                XmlElement ilboInfoElement = GetIlboInfoElement(ownerDoc, nodeScreenInfo);
+                controlInfoElement = GetControlInfoElement(ownerDoc, nodeScreenInfo);
+                XmlElement layoutControlInfoElement = GetLayoutControlInfoElement(ownerDoc, nodeScreenInfo);
 
                 if (extensionType != ExtensionType.webVC)
                 {
@@ -328,13 +328,13 @@ namespace Norvano.VW.RT.Web.Core
                             }
                             if (!string.IsNullOrEmpty(taskDataAttributes.dirtyTabs))
                             {
-                                XmlElement eleDirtyTabs = GetDirtyTabElement(renderer, ilboInfoElement);
+                                XmlElement eleDirtyTabs = GetDirtyTabElement(ownerDoc, ilboInfoElement);
                                 // Empty entries are dropped so that a trailing or doubled ";"
                                 // never produces an empty dirty tab element.
                                 string[] dirtyTabNames = taskDataAttributes.dirtyTabs.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (string s in dirtyTabNames)
                                 {
-                                    AddDirtyTab(renderer, eleDirtyTabs, s);
+                                    AddDirtyTab(ownerDoc, eleDirtyTabs, s);
                                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Added the TabName:\"{0}\" as a Dirty Tabs...", s));
                                 }
                             }

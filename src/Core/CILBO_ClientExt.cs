@@ -723,8 +723,8 @@ namespace Norvano.VW.RT.Web.Core
                 frameInfo = string.Format("SetViewAttributes(controlName=\"{0}\", controlType=\"{1}\", pageIndex=\"{2}\", controlIndex=\"{3}\",addView=\"{4}\")",controlName, controlType, pageIndex, controlIndex, addView.ToString());
                 TraceLogger.Write(TraceLogger.ILActSwitch, _traceCategory, frameInfo);
 
-                ViewAttributes[] v3vAttr = _UI.GetViewDetails(controlName, controlType, pageIndex, controlIndex);
-                int size = v3vAttr.Length;
+                ViewAttributes[] viewAttrs = _UI.GetViewDetails(controlName, controlType, pageIndex, controlIndex);
+                int size = viewAttrs.Length;
                 IContext ctxSessionMgr;
                 // Precision lengths come from the session manager's context, not this screen's
                 // context. This requires an HTTP session that holds a "SessionManager" entry.
@@ -735,24 +735,24 @@ namespace Norvano.VW.RT.Web.Core
                 IControl ctrl = GetControl(controlName);
                 for (int i = 0; i < size; i++)
                 {
-                    string vName = v3vAttr[i].ViewName;
+                    string vName = viewAttrs[i].ViewName;
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Updating View Information for the {0} ControlName:\"{1}\" ViewName:\"{2}\" ", controlType, controlName, vName));
 
                     if (addView)
                     {
                         // The view's data type is mapped to the name that AddView receives.
-                        string precission = GetDataType(v3vAttr[i].DataType);
-                        string precissionlength = string.Empty;
+                        string dataType = GetDataType(viewAttrs[i].DataType);
+                        string precisionLength = string.Empty;
                         // Only numeric views get a precision length. It is looked up as
                         // SCT_<upper-case precision value>_PRECISION, so a precision value of
                         // "amount" reads SCT_AMOUNT_PRECISION. When that key is missing the length
                         // stays empty.
-                        if (precission == "numeric")
+                        if (dataType == "numeric")
                         {
-                            if (ctxSessionMgr.GetContextValue("SCT_" + v3vAttr[i].PrecisionValue.ToUpperInvariant() + "_PRECISION") != null)
-                                precissionlength = ctxSessionMgr.GetContextValue("SCT_" + v3vAttr[i].PrecisionValue.ToUpperInvariant() + "_PRECISION") as string;
+                            if (ctxSessionMgr.GetContextValue("SCT_" + viewAttrs[i].PrecisionValue.ToUpperInvariant() + "_PRECISION") != null)
+                                precisionLength = ctxSessionMgr.GetContextValue("SCT_" + viewAttrs[i].PrecisionValue.ToUpperInvariant() + "_PRECISION") as string;
                         }
-                        ctrl.AddView(vName, v3vAttr[i].Visible, precission, v3vAttr[i].HelpView, precissionlength);
+                        ctrl.AddView(vName, viewAttrs[i].Visible, dataType, viewAttrs[i].HelpView, precisionLength);
 
                     }
 
@@ -760,11 +760,11 @@ namespace Norvano.VW.RT.Web.Core
                     // this runs once per view, the last view's values remain.
                     if (controlType == CONTROLTYPE.CheckBox)
                     {
-                        ctrl.SetContextValue("CCT_ON_STATE_VALUE", v3vAttr[i].OnStateValue);
-                        ctrl.SetContextValue("CCT_OFF_STATE_VALUE", v3vAttr[i].OffStateValue);
-                        ctrl.SetContextValue("CCT_DEFAULT_VALUE", v3vAttr[i].DefaultValue);
+                        ctrl.SetContextValue("CCT_ON_STATE_VALUE", viewAttrs[i].OnStateValue);
+                        ctrl.SetContextValue("CCT_OFF_STATE_VALUE", viewAttrs[i].OffStateValue);
+                        ctrl.SetContextValue("CCT_DEFAULT_VALUE", viewAttrs[i].DefaultValue);
                     }
-                    else if (v3vAttr[i].DataType == DATATYPE.ENUMERATION)
+                    else if (viewAttrs[i].DataType == DATATYPE.ENUMERATION)
                     {
                         // Enumeration list items are numbered from 1 in the order the metadata
                         // returns them. For example, three values become items 1, 2 and 3.
@@ -779,14 +779,14 @@ namespace Norvano.VW.RT.Web.Core
                             }
                             // The default value is set only when at least one enumeration value
                             // exists.
-                            ctrl.SetContextValue("CCT_DEFAULT_VALUE", v3vAttr[i].DefaultValue);
+                            ctrl.SetContextValue("CCT_DEFAULT_VALUE", viewAttrs[i].DefaultValue);
                         }
                     }
                 }
 
                 if (lstSynchronizeView != null)
                 {
-                    foreach (var sizeview in lstSynchronizeView)
+                    foreach (var syncView in lstSynchronizeView)
                     {
                         // Synchronized views are applied only to grids implemented as Multiline.
                         // Other controls ignore the entries.
@@ -795,8 +795,8 @@ namespace Norvano.VW.RT.Web.Core
                             Multiline ml = ctrl as Multiline;
                             if (ml != null)
                             {
-                                TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Setting Synchronized View. View Name : '{0}' Synchronize View Name : '{1}'", sizeview.ViewName, sizeview.SynchronizeView));
-                                ml.SetSynchronizeView(sizeview.ViewName, sizeview.SynchronizeView);
+                                TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Setting Synchronized View. View Name : '{0}' Synchronize View Name : '{1}'", syncView.ViewName, syncView.SynchronizeView));
+                                ml.SetSynchronizeView(syncView.ViewName, syncView.SynchronizeView);
                             }
                         }
                     }

@@ -162,32 +162,32 @@ namespace Norvano.VW.RT.Web.Core {
                     m_mapActivities[activityName] = (IActivity)tObject.Unwrap();
                 }
             }
-         UIWindow.CILBOObject k = new UIWindow.CILBOObject();
+         UIWindow.CILBOObject ilboRecord = new UIWindow.CILBOObject();
             if (instanceId > 0)
             {
-                k.m_smpILBO = ((IActivityEx)m_mapActivities[activityName]).GetILBOEx(ilboCode, instanceId);
-            k.m_instanceId = instanceId = instanceId + 1;
+                ilboRecord.m_smpILBO = ((IActivityEx)m_mapActivities[activityName]).GetILBOEx(ilboCode, instanceId);
+            ilboRecord.m_instanceId = instanceId = instanceId + 1;
             }
             else
             {
-                k.m_smpILBO = ((IActivity)m_mapActivities[activityName]).GetILBO(ilboCode);
+                ilboRecord.m_smpILBO = ((IActivity)m_mapActivities[activityName]).GetILBO(ilboCode);
             }
             
             // ICT_EDKSCREEN records how the screen was created, so disposal later picks the
             // matching activity map.
             if ( extendedActivityType == 1)
             {
-                k.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "TRUE");
+                ilboRecord.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "TRUE");
             }
             else
             {
-                k.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "FALSE");
+                ilboRecord.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "FALSE");
             }
-            k.m_bstILBOCode = ilboCode;
-            k.m_bstActivityName = activityName;
+            ilboRecord.m_bstILBOCode = ilboCode;
+            ilboRecord.m_bstActivityName = activityName;
             // The new record keeps the default instance id 1.
-            m_vectILBOs.Add(k);
-            return k.m_smpILBO;
+            m_vectILBOs.Add(ilboRecord);
+            return ilboRecord.m_smpILBO;
          }
          catch (Exception ex)
          {
@@ -527,21 +527,21 @@ namespace Norvano.VW.RT.Web.Core {
                   m_mapActivities[activityName] = (IActivity) tObject.Unwrap();
                }
             }
-            UIWindow.CILBOObject k = new UIWindow.CILBOObject();
+            UIWindow.CILBOObject ilboRecord = new UIWindow.CILBOObject();
             try
             {
                 if (instanceId > 0)
                 {
-                    k.m_smpILBO = ((IActivityEx)m_mapActivities[activityName]).GetILBOEx(ilboCode, instanceId);
+                    ilboRecord.m_smpILBO = ((IActivityEx)m_mapActivities[activityName]).GetILBOEx(ilboCode, instanceId);
                     // Instance ids run one above the id passed to GetILBOEx. If the newest copy on
                     // the stack is instance 1, the activity gets GetILBOEx(code, 1) and the new
                     // record becomes instance 2. Disposal passes instanceId - 1 back to
                     // DisposeILBOEx, so both sides must keep this offset.
-                    k.m_instanceId = instanceId = instanceId + 1;
+                    ilboRecord.m_instanceId = instanceId = instanceId + 1;
                 }
                 else if (instanceId == 0)
                 {
-                    k.m_smpILBO = ((IActivity)m_mapActivities[activityName]).GetILBO(ilboCode);
+                    ilboRecord.m_smpILBO = ((IActivity)m_mapActivities[activityName]).GetILBO(ilboCode);
                 }
             }
             catch (Exception ex)
@@ -552,17 +552,17 @@ namespace Norvano.VW.RT.Web.Core {
 
             if (extendedActivityType != 1)
             {
-                k.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "FALSE");
+                ilboRecord.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "FALSE");
             }
             else
             {
-                k.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "TRUE");
+                ilboRecord.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "TRUE");
             }
 
-            k.m_bstILBOCode = ilboCode;
-            k.m_bstActivityName = activityName;
-            m_vectILBOs.Add(k);
-            return k.m_smpILBO;
+            ilboRecord.m_bstILBOCode = ilboCode;
+            ilboRecord.m_bstActivityName = activityName;
+            m_vectILBOs.Add(ilboRecord);
+            return ilboRecord.m_smpILBO;
          }
          catch (Exception exe)
          {

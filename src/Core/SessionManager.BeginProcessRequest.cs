@@ -1176,9 +1176,9 @@ namespace Norvano.VW.RT.Web.Core
 
                                 oVWRequestState.StartTime = dtLaunch;
                                 oVWRequestState.UserTask = bAuditActivitySession;
-                                IAsyncILBO icon = smpILBO as IAsyncILBO;
+                                IAsyncILBO asyncILBO = smpILBO as IAsyncILBO;
 
-                                if (icon == null)
+                                if (asyncILBO == null)
                                 {
                                     bool bTranStatus = smpILBO.PerformTask(sControl, sEventName, sEventDetails, out strUrl);
 
@@ -1198,7 +1198,7 @@ namespace Norvano.VW.RT.Web.Core
                                         smpILBO.SetContextValue("ICT_ACTIVE_TAB", sTabName);
                                     }
 
-                                    result = icon.BeginPerformTask(cb, oVWRequestState);
+                                    result = asyncILBO.BeginPerformTask(cb, oVWRequestState);
                                 }
                             }
                         }

@@ -350,9 +350,9 @@ namespace Norvano.VW.RT.Web.Core
       private void GetUserPersonalization(String sActivityName, string sILBOCode, string sTabName ,string sTaskName)
         {
             System.Xml.Linq.XDocument prefs = new XDocument();
-            XElement ut;
+            XElement preferencesRoot;
             XElement tempTag = null;
-            XElement specSummaryReportTag = null;
+            XElement gridPreference = null;
             string strXpath;
             bool isError = false;
             try
@@ -390,7 +390,7 @@ namespace Norvano.VW.RT.Web.Core
                 {
                     // The response is parsed again as LINQ to XML, because grid controls are
                     // identified by a "c" element that has a non-empty "ct" attribute.
-                    ut = new XElement("pi", new XElement("ci"));
+                    preferencesRoot = new XElement("pi", new XElement("ci"));
                     // Parse the XmlResponce
                     XDocument xDoc_parse = XDocument.Parse(m_XMLResponseDocument.OuterXml);
                     var grdControls = from c1 in xDoc_parse.Descendants("c") where c1.HasAttributes && c1.Attribute("ct") != null && !string.IsNullOrEmpty(c1.Attribute("ct").Value) select c1;
@@ -402,15 +402,15 @@ namespace Norvano.VW.RT.Web.Core
 
                         // This is null when the user saved nothing for that grid. Adding null to
                         // an XElement adds nothing, so that grid is skipped.
-                        specSummaryReportTag = gridCtrlnode.FirstOrDefault();
+                        gridPreference = gridCtrlnode.FirstOrDefault();
 
-                        ut.XPathSelectElement("ci").Add(specSummaryReportTag);
+                        preferencesRoot.XPathSelectElement("ci").Add(gridPreference);
                     }
                     // A "pi" node is appended only when at least one grid has saved settings.
-                    if (ut.Descendants("c").Count() > 0)
+                    if (preferencesRoot.Descendants("c").Count() > 0)
                     {
                         XmlDocument rxmlDoc = new XmlDocument();
-                        rxmlDoc.Load(ut.CreateReader());
+                        rxmlDoc.Load(preferencesRoot.CreateReader());
                         XmlNode xn = (XmlNode)rxmlDoc.DocumentElement;
                         XmlNode Importedxn = m_XMLResponseDocument.ImportNode(xn, true);
                         m_XMLResponseDocument.DocumentElement.AppendChild(Importedxn);

@@ -449,19 +449,19 @@ namespace Norvano.VW.RT.Web.Core
                 // Snapshot of the keys, since windows are removed inside the loop.
                 List<string> _windowNameList = new List<string>(_uiWindows.Keys);                
 
-                foreach (string _display in _windowNameList)
+                foreach (string _windowName in _windowNameList)
                 {
                     // Ordinal comparison, like the dictionary's default string comparer, so only
                     // the exact current name survives. Names that differ only in case are
                     // disposed.
-                    if (string.CompareOrdinal(_display, WindowName) != 0)
+                    if (string.CompareOrdinal(_windowName, WindowName) != 0)
                     {
-                        this.DisposeWindow(_display);
+                        this.DisposeWindow(_windowName);
                         // DisposeWindow has already removed this entry, so this assignment re-adds
                         // the name with null and the next line removes it again. The name ends up
                         // absent.
-                        _uiWindows[_display] = null;
-                        _uiWindows.Remove(_display);
+                        _uiWindows[_windowName] = null;
+                        _uiWindows.Remove(_windowName);
                     }
                 }
             }
@@ -520,13 +520,13 @@ namespace Norvano.VW.RT.Web.Core
                 // exception leaves this method and the remaining windows are not disposed.
                 List<string> _windowNameList = new List<string>(_uiWindows.Keys);
 
-                foreach (string _display in _windowNameList)
+                foreach (string _windowName in _windowNameList)
                 {
-                    DisposeWindow(_display);
+                    DisposeWindow(_windowName);
                     // DisposeWindow has already removed this key, so this indexer assignment adds
                     // the name back with a null value. Without the Clear below, every window name
                     // would stay in the dictionary mapped to null.
-                    _uiWindows[_display] = null;
+                    _uiWindows[_windowName] = null;
                 }
 
                 _uiWindows.Clear();

@@ -334,9 +334,9 @@ namespace Norvano.VW.RT.Web.Controls.Data
         {
             if (this._rowInstance != null)
             {
-                foreach (var viewData in this._rowInstance)
+                foreach (var rowInstance in this._rowInstance)
                 {
-                    viewData.Clear();
+                    rowInstance.Clear();
                 }
 
                 this._rowInstance.Clear();

@@ -782,7 +782,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
             // mirroring the sheet's columns.
             foreach (string name in cView.Keys)
             {
-                XAttribute dataModel = null;
+                XAttribute dataTypeAttribute = null;
                 var view = _gridControl.Views[name];
                 customView = new XElement("view",
                                         new XAttribute("viewname", cView[name].ViewName)
@@ -800,35 +800,35 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
                     case "char":
                     case "string":
                     case "enumerated":
-                        dataModel = new XAttribute("datatype", "string");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "string");
+                        customView.Add(dataTypeAttribute);
                         break;
                     case "date":
-                        dataModel = new XAttribute("datatype", "date");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "date");
+                        customView.Add(dataTypeAttribute);
                         break;
                     case "time":
-                        dataModel = new XAttribute("datatype", "time");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "time");
+                        customView.Add(dataTypeAttribute);
                         break;
                     case "date-time":
                     case "datetime":
-                        dataModel = new XAttribute("datatype", "datetime");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "datetime");
+                        customView.Add(dataTypeAttribute);
                         break;
                     case "integer":
-                        dataModel = new XAttribute("datatype", "integer");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "integer");
+                        customView.Add(dataTypeAttribute);
                         break;
                     case "double":
                     case "decimal":
                     case "numeric":
-                        dataModel = new XAttribute("datatype", "decimal");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "decimal");
+                        customView.Add(dataTypeAttribute);
                         break;
                     default:
-                        dataModel = new XAttribute("datatype", "string");
-                        customView.Add(dataModel);
+                        dataTypeAttribute = new XAttribute("datatype", "string");
+                        customView.Add(dataTypeAttribute);
                         break;
                 }
                 viewInfo.Add(customView);

@@ -82,7 +82,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                 // The grid is cleared before any check. A failed import leaves it empty or holding
                 // only the rows set so far.
                 _gridControl.Clear();    
-                string style = string.Empty;
+                string cellValue = string.Empty;
                 ArrayList Custom_Col_Styles = new ArrayList();
                 outputDebugString.WriteLine("ImportData -->   Starts  :- "+DateTime.Now.ToString());
               
@@ -180,7 +180,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                               string sCColumnName = string.Empty;
                               string cellcolumn = string.Empty;                             
                               do {
-                                  style = string.Empty;
+                                  cellValue = string.Empty;
                                   if (worksheetReader.ElementType == typeof(DocumentFormat.OpenXml.Spreadsheet.Cell)) {
                                       c = (DocumentFormat.OpenXml.Spreadsheet.Cell)worksheetReader.LoadCurrentElement();
                                       // count is the cell's position in the row as the header laid
@@ -211,36 +211,36 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                           // On row 0 GetCellValue also appends the cell text to
                                           // viewnames. The header row is therefore the source of
                                           // the view names used for every later row.
-                                          style = GetCellValue(c, rowindex);
+                                          cellValue = GetCellValue(c, rowindex);
                                           #region Data Validation
                                           // Rows 0 and 1 and columns 0 and 1 are never
                                           // type-checked on this path. Row 0 holds the view names.
                                           if (rowindex >1) {
-                                            if (count>1 && !string.IsNullOrEmpty(style)) {
+                                            if (count>1 && !string.IsNullOrEmpty(cellValue)) {
                                               // Dates come in two shapes. A shared string is text
                                               // in the user's date format. Anything else is a
                                               // numeric OLE Automation serial, whose whole part
                                               // counts days and whose fraction is the time of day.
                                               if (string.CompareOrdinal(custViewInfo[count].DataType,"date")==0 || string.CompareOrdinal(custViewInfo[count].DataType, "datetime") == 0) {
-                                                string ss = style;
+                                                string originalValue = cellValue;
                                                   if (c.DataType != null && ((string)c.DataType) == "s") {
-                                                      style = ConvertDateToRawFormat(style);
+                                                      cellValue = ConvertDateToRawFormat(cellValue);
                                                   }
                                                   else {
                                                       bool isDateTime = string.CompareOrdinal(custViewInfo[count].DataType, "datetime")==0?true:false;
                                                       // double.Parse throws on non-numeric inline text.
                                                       // The outer handler then returns that exception's
                                                       // message instead of the positional one.
-                                                      DateTime dt = DateTime.FromOADate(double.Parse(style, CultureInfo.InvariantCulture));
-                                                      style = ConvertDateToRawFormat(dt, isDateTime);
+                                                      DateTime dt = DateTime.FromOADate(double.Parse(cellValue, CultureInfo.InvariantCulture));
+                                                      cellValue = ConvertDateToRawFormat(dt, isDateTime);
                                                   }
                                                   DateTime result;
                                                   // The raw form is yyyy-MM-dd with an optional
                                                   // HH:mm:ss. An empty result from the string overload
                                                   // fails here, and the message shows the cell's
-                                                  // original text kept in ss.
-                                                  if (!DateTime.TryParse(style, out result)) {
-                                                      ErrorMesg = GetErrorMessage(ss, sCColumnName, rowindex);
+                                                  // original text kept in originalValue.
+                                                  if (!DateTime.TryParse(cellValue, out result)) {
+                                                      ErrorMesg = GetErrorMessage(originalValue, sCColumnName, rowindex);
                                                       return false;
                                                   }
                                               }
@@ -249,43 +249,43 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               // A numeric time is a fraction of a day, so 0.75
                                               // becomes TimeSpan "18:00:00". Text goes through the
                                               // user's time format.
-                                              if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "time") == 0) {                                               
+                                              if (count > 1 && !string.IsNullOrEmpty(cellValue) && string.CompareOrdinal(custViewInfo[count].DataType, "time") == 0) {                                               
                                                   double time=0;
-                                                  if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time)) {
-                                                      style = TimeSpan.FromDays(time).ToString();
+                                                  if (double.TryParse(cellValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time)) {
+                                                      cellValue = TimeSpan.FromDays(time).ToString();
                                                   }
                                                   else {
-                                                      string sTime = ConvertTimeToRawFormat(style);
+                                                      string sTime = ConvertTimeToRawFormat(cellValue);
                                                       if (!string.IsNullOrEmpty(sTime)) {
-                                                          style = sTime;
+                                                          cellValue = sTime;
                                                       }
                                                       else {
-                                                          ErrorMesg = GetErrorMessage(style, sCColumnName, rowindex);
+                                                          ErrorMesg = GetErrorMessage(cellValue, sCColumnName, rowindex);
                                                           return false;
                                                       }
                                                   }
                                               }
                                               // F8 always gives eight decimal places in the
                                               // current culture, so 2.5 is stored as "2.50000000".
-                                              if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "decimal") == 0) {
+                                              if (count > 1 && !string.IsNullOrEmpty(cellValue) && string.CompareOrdinal(custViewInfo[count].DataType, "decimal") == 0) {
                                                   double decimalvalue;                                              
-                                                  if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimalvalue)) {
-                                                      style = string.Format("{0:F8}", decimalvalue);
+                                                  if (double.TryParse(cellValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimalvalue)) {
+                                                      cellValue = string.Format("{0:F8}", decimalvalue);
                                                   }
                                                   else {
-                                                      ErrorMesg = GetErrorMessage(style, sCColumnName, rowindex);
+                                                      ErrorMesg = GetErrorMessage(cellValue, sCColumnName, rowindex);
                                                       return false;
                                                   }
                                               }
                                               // int.TryParse rejects "3.0" and values outside the
                                               // Int32 range, so such cells fail as invalid.
-                                              if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "integer") == 0) {
+                                              if (count > 1 && !string.IsNullOrEmpty(cellValue) && string.CompareOrdinal(custViewInfo[count].DataType, "integer") == 0) {
                                                   int ivalue;                                              
-                                                  if (int.TryParse(style, out ivalue)) {
-                                                      style = ivalue.ToString();
+                                                  if (int.TryParse(cellValue, out ivalue)) {
+                                                      cellValue = ivalue.ToString();
                                                   }
                                                   else {
-                                                      ErrorMesg = GetErrorMessage(style, sCColumnName, rowindex);
+                                                      ErrorMesg = GetErrorMessage(cellValue, sCColumnName, rowindex);
                                                       return false;
                                                   }
                                               }
@@ -295,7 +295,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               // Deletion is only recorded here and carried out
                                               // after every row is loaded, so earlier removals
                                               // cannot shift the indices of later rows.
-                                              if (viewnames[count].ToString() == "modeflag" && style == "D") {                                               
+                                              if (viewnames[count].ToString() == "modeflag" && cellValue == "D") {                                               
                                                   deletedRows.Add(rowindex - 1);                                                
                                               }
                                                                                             
@@ -314,7 +314,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                                    
                                                       if (string.CompareOrdinal(sViewName, "modeflag") == 0 || _viewinfo[sViewName].Visible || _viewinfo[sViewName].ColumnType != ViewType.combobox)
                                                       {
-                                                          _gridControl.SetControlValue(viewnames[count].ToString(), style, rowindex - 1);
+                                                          _gridControl.SetControlValue(viewnames[count].ToString(), cellValue, rowindex - 1);
                                                       }                                                 
                                               }
                                               
@@ -325,13 +325,13 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                           while (string.CompareOrdinal(sCColumnName, cellcolumn) != 0) {
                                               outputDebugString.WriteLine("Cell Looping till Actual Column equals to Current Column, ActualColumnName : " + sCColumnName + "Current Column Name :" + cellcolumn);
                                               string sViewName = viewnames[count].ToString();
-                                              style = string.Empty;
+                                              cellValue = string.Empty;
                                               if (string.CompareOrdinal(sViewName, "deleteflag") != 0)
                                               {
                                                
                                                 if (string.CompareOrdinal(sViewName, "modeflag") == 0 || _viewinfo[sViewName].Visible || _viewinfo[sViewName].ColumnType != ViewType.combobox)
                                                 {
-                                                  _gridControl.SetControlValue(viewnames[count].ToString(), style, rowindex - 1);
+                                                  _gridControl.SetControlValue(viewnames[count].ToString(), cellValue, rowindex - 1);
                                                 }                                             
                                               }
                                               count++;                                            
@@ -344,79 +344,79 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               outputDebugString.WriteLine("Cell Looping ActualColumnName : " + sCColumnName + "Current Column Name :" + cellcolumn);
                                               CellFormat cf = (CellFormat)_myDoc.WorkbookPart.WorkbookStylesPart.Stylesheet.CellFormats.ElementAt(c.StyleIndex != null ? Convert.ToInt32(c.StyleIndex.ToString()) : 11);
                                               uint format = cf.NumberFormatId;
-                                              style = GetCellValue(c, rowindex);
+                                              cellValue = GetCellValue(c, rowindex);
                                               #region Data Validation
                                               // This path runs the same checks without the
                                               // rowindex test. Its decimal check also requires a
                                               // non-zero number format id, and it writes 2.5 as
                                               // "2.5" rather than with eight places.
-                                              if (count > 1 && !string.IsNullOrEmpty(style))
+                                              if (count > 1 && !string.IsNullOrEmpty(cellValue))
                                               {
                                                 if (string.CompareOrdinal(custViewInfo[count].DataType, "date") == 0 || string.CompareOrdinal(custViewInfo[count].DataType, "datetime") == 0)
                                                 {
-                                                  string ss = style;
+                                                  string originalValue = cellValue;
                                                   if (c.DataType != null && ((string)c.DataType) == "s")
                                                   {
-                                                    style = ConvertDateToRawFormat(style);
+                                                    cellValue = ConvertDateToRawFormat(cellValue);
                                                   }
                                                   else
                                                   {
                                                     bool isDateTime = string.CompareOrdinal(custViewInfo[count].DataType, "datetime") == 0 ? true : false;
-                                                    DateTime dt = DateTime.FromOADate(double.Parse(style, CultureInfo.InvariantCulture));
-                                                    style = ConvertDateToRawFormat(dt, isDateTime);
+                                                    DateTime dt = DateTime.FromOADate(double.Parse(cellValue, CultureInfo.InvariantCulture));
+                                                    cellValue = ConvertDateToRawFormat(dt, isDateTime);
                                                   }
                                                   DateTime result;
-                                                  if (!DateTime.TryParse(style, out result))
+                                                  if (!DateTime.TryParse(cellValue, out result))
                                                   {
-                                                    ErrorMesg = GetErrorMessage(ss, sCColumnName, rowindex);
+                                                    ErrorMesg = GetErrorMessage(originalValue, sCColumnName, rowindex);
                                                     return false;
                                                   }
                                                 }
                                               }
-                                              if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "time") == 0)
+                                              if (count > 1 && !string.IsNullOrEmpty(cellValue) && string.CompareOrdinal(custViewInfo[count].DataType, "time") == 0)
                                               {
                                                 double time = 0;
-                                                if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time))
+                                                if (double.TryParse(cellValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out time))
                                                 {
-                                                  style = TimeSpan.FromDays(time).ToString();
+                                                  cellValue = TimeSpan.FromDays(time).ToString();
                                                 }
                                                 else
                                                 {
-                                                  string sTime = ConvertTimeToRawFormat(style);
+                                                  string sTime = ConvertTimeToRawFormat(cellValue);
                                                   if (!string.IsNullOrEmpty(sTime))
                                                   {
-                                                    style = sTime;
+                                                    cellValue = sTime;
                                                   }
                                                   else
                                                   {
-                                                    ErrorMesg = GetErrorMessage(style, sCColumnName, rowindex);
+                                                    ErrorMesg = GetErrorMessage(cellValue, sCColumnName, rowindex);
                                                     return false;
                                                   }
                                                 }
                                               }
-                                              if (count > 1 && format > 0 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "decimal") == 0)
+                                              if (count > 1 && format > 0 && !string.IsNullOrEmpty(cellValue) && string.CompareOrdinal(custViewInfo[count].DataType, "decimal") == 0)
                                               {
                                                 double decimalvalue;
-                                                if (double.TryParse(style, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimalvalue))
+                                                if (double.TryParse(cellValue, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimalvalue))
                                                 {
-                                                  style = Convert.ToDecimal(decimalvalue.ToString()).ToString();
+                                                  cellValue = Convert.ToDecimal(decimalvalue.ToString()).ToString();
                                                 }
                                                 else
                                                 {
-                                                  ErrorMesg = GetErrorMessage(style, sCColumnName, rowindex);
+                                                  ErrorMesg = GetErrorMessage(cellValue, sCColumnName, rowindex);
                                                   return false;
                                                 }
                                               }
-                                              if (count > 1 && !string.IsNullOrEmpty(style) && string.CompareOrdinal(custViewInfo[count].DataType, "integer") == 0)
+                                              if (count > 1 && !string.IsNullOrEmpty(cellValue) && string.CompareOrdinal(custViewInfo[count].DataType, "integer") == 0)
                                               {
                                                 int ivalue;
-                                                if (int.TryParse(style, out ivalue))
+                                                if (int.TryParse(cellValue, out ivalue))
                                                 {
-                                                  style = ivalue.ToString();
+                                                  cellValue = ivalue.ToString();
                                                 }
                                                 else
                                                 {
-                                                  ErrorMesg = GetErrorMessage(style, sCColumnName, rowindex);
+                                                  ErrorMesg = GetErrorMessage(cellValue, sCColumnName, rowindex);
                                                   return false;
                                                 }
                                               }
@@ -424,7 +424,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                                               if (string.CompareOrdinal(viewnames[count].ToString(), "deleteflag") != 0)
                                               {
 
-                                                _gridControl.SetControlValue(viewnames[count].ToString(), style, rowindex - 1);
+                                                _gridControl.SetControlValue(viewnames[count].ToString(), cellValue, rowindex - 1);
 
                                               }
                                             }
@@ -494,24 +494,24 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
         /// <returns>return the string value if its a shared string Cell.Else simple string value </returns>
         private string GetCellValue(Cell c, int rowIndex)
         {
-            string style = string.Empty;          
+            string cellValue = string.Empty;          
             if (c.CellValue != null)
             {
                 if (c.DataType != null && c.DataType == CellValues.SharedString)
                 {
-                    style = lstShareString[Convert.ToInt32(c.CellValue.InnerText)];
+                    cellValue = lstShareString[Convert.ToInt32(c.CellValue.InnerText)];
                 }
                 else {
-                    style = c.CellValue.InnerText;
+                    cellValue = c.CellValue.InnerText;
                 }
                 // Only cells with a value are added. Every header cell must hold one, or viewnames
                 // falls out of step with the column positions.
                 if (rowIndex == 0)
                 {
-                    viewnames.Add(style);
+                    viewnames.Add(cellValue);
                 }
             }
-            return style;
+            return cellValue;
         }
         #endregion
 
@@ -532,7 +532,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
             string[] splitTime = sValue.Split(new string[] { timeSep }, StringSplitOptions.None);
             if (splitTime.Length > 1) {
                 if (string.CompareOrdinal(timeFormat, "12-Hour") == 0) {
-                    int iCheck = 0;
+                    int hourOffset = 0;
                     // In 12-hour mode the last two characters are the meridiem. "07:30:15 PM"
                     // gives 7 + 12, so "19:30:15" after the trailing space is trimmed.
                     string meridiem = sValue.Substring(sValue.Length - 2);
@@ -540,10 +540,10 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                     splitTime = modtime.Split(new string[] { timeSep }, StringSplitOptions.None);
                     if (string.CompareOrdinal(meridiem.ToUpperInvariant(), "PM") == 0) {
                         // 12 PM stays 12, and 12 AM becomes 0.
-                        iCheck = (int.Parse(splitTime[0]) == 12) ? 0 : 12;                      
+                        hourOffset = (int.Parse(splitTime[0]) == 12) ? 0 : 12;                      
                     }
                     else if (string.CompareOrdinal(meridiem.ToUpperInvariant(), "AM") == 0 && (int.Parse(splitTime[0]) == 12)) {
-                        iCheck = -12;                        
+                        hourOffset = -12;                        
                     }
                     string formedTime = string.Empty;
                     // AM hours up to 9, and 12 AM after it becomes 0, get a leading zero.
@@ -552,7 +552,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation {
                        
                         formedTime = "0";
                     }                    
-                    sTime =formedTime+ (int.Parse(splitTime[0]) + iCheck) + ":" + splitTime[1] + ":" + splitTime[2];
+                    sTime =formedTime+ (int.Parse(splitTime[0]) + hourOffset) + ":" + splitTime[1] + ":" + splitTime[2];
                 }
                 else {
                     sTime = splitTime[0] + ":" + splitTime[1] + ":" + splitTime[2];
