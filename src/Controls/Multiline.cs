@@ -810,7 +810,7 @@ namespace Norvano.VW.RT.Web.Controls
                     string searchCol = ((XmlElement)controlInfoNode).GetAttribute("sc");
                     string viewName = ((XmlElement)controlInfoNode).GetAttribute("vn");
                     string listViews = ((XmlElement)controlInfoNode).GetAttribute("lvs");
-                    SearchData(_ownerDoc, controlElt, (String)searchCol, (String)filterValue, (String)listViews);
+                    SearchData(_ownerDoc, controlElt, searchCol, filterValue, listViews);
                 }
                 // Both "vsi" and "vsp" carry the visible-set start index.
                 controlElt.SetAttribute("vsi", _visibleSetStartIndex.ToString());

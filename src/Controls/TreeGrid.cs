@@ -2473,7 +2473,7 @@ namespace Norvano.VW.RT.Web.Controls
                 {
                     if (viewInfo.Visible) // Load only visible columns in the grid view. This happens always for the current page, (or the visible set), because this
                         // is not completely scrollable grid
-                        SetControlValue(viewInfo.ViewName, (string)_dataModel.GetDefaultViewData(curInstance, viewInfo.ViewName), curInstance + 1); // Load current page
+                        SetControlValue(viewInfo.ViewName, _dataModel.GetDefaultViewData(curInstance, viewInfo.ViewName), curInstance + 1); // Load current page
                 }
             }
         }

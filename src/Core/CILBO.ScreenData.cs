@@ -961,7 +961,7 @@ namespace Norvano.VW.RT.Web.Core
                 // which must not change between the two calls.
                 if (result && !string.IsNullOrEmpty(_behavioralAttribs.InitService))
                 {
-                    result = (bool)EndExecuteService(ar);
+                    result = EndExecuteService(ar);
                 }
                 // Published link data is transferred into this ILBO only after the init service
                 // succeeded, so a failed service never brings in data.

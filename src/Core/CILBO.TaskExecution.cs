@@ -431,9 +431,7 @@ namespace Norvano.VW.RT.Web.Core
                 methodName = string.Format("PerformCallOutTask(taskName={0}, mode={1})", taskName, mode.ToString());
                 TraceLogger.Write(TraceLogger.ILActSwitch, _traceCategory, methodName);
 
-                bool lb_preTask = true;
-
-                return lb_preTask;
+                return true;
             }
             catch (Exception ex)
             {

@@ -847,7 +847,7 @@ namespace Norvano.VW.RT.Web.Core {
                return;
             // Both lookups go through GetScreenObject, which creates and pushes a screen that is
             // not yet on the stack.
-            parentILBO = GetScreenObject((string ) m_pobjCurrSubLink.m_bstParentActivity, (string ) m_pobjCurrSubLink.m_bstParentILBO);
+            parentILBO = GetScreenObject(m_pobjCurrSubLink.m_bstParentActivity, m_pobjCurrSubLink.m_bstParentILBO);
             childILBO = GetScreenObject(childActivityName, childILBOCode);
             
             if ( transferDir == TransferDirection.enForward )
@@ -860,7 +860,7 @@ namespace Norvano.VW.RT.Web.Core {
                   System.Collections.Generic.List<string> subViews = new System.Collections.Generic.List<string>();
                   foreach (object ctrlKey in ( (Hashtable)m_pobjCurrSubLink.m_mapSubscribeData[FlowAttribute.flowIn]).Keys)
                   {
-                     iParentControl=  (IControl ) parentILBO.GetControl ( (string ) ctrlKey);
+                     iParentControl=  parentILBO.GetControl ( (string ) ctrlKey);
                      if ( iParentControl is IGridControl )
                      {
                         // iParentControl is now grid control
@@ -943,7 +943,7 @@ namespace Norvano.VW.RT.Web.Core {
                {
                   foreach (object ctrlKey in ((Hashtable)m_pobjCurrSubLink.m_mapSubscribeData[FlowAttribute.flowOut]).Keys)
                   {
-                     iParentControl = (IControl) parentILBO.GetControl ( (string) ctrlKey);
+                     iParentControl = parentILBO.GetControl ( (string) ctrlKey);
                        
                      if (iParentControl is IGridControl )
                      {

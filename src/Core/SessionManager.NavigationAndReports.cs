@@ -290,7 +290,7 @@ namespace Norvano.VW.RT.Web.Core
                     }
                     // A segment-specific copy of the file takes priority when one exists.
                     enterpriseXML.Load(HttpContext.Current.Server.MapPath(GetsegmentEntXmlPath(sEntPrefPath.ToString())));
-                    XmlNode actionNode = (XmlNode)m_XMLResponseDocument.DocumentElement.AppendChild((XmlNode)m_XMLResponseDocument.CreateElement("epi"));
+                    XmlNode actionNode = m_XMLResponseDocument.DocumentElement.AppendChild(m_XMLResponseDocument.CreateElement("epi"));
                     actionNode.AppendChild(actionNode.OwnerDocument.ImportNode(enterpriseXML.SelectSingleNode("Preferences"), true));
                 }
                 else if ((!string.IsNullOrEmpty(strComponentName) && string.CompareOrdinal(smpILBO.GetContextValue("ICT_INLINE_TAB") as string, "1") == 0))
@@ -303,7 +303,7 @@ namespace Norvano.VW.RT.Web.Core
                     // the file.
                     if (enterpriseXML.SelectSingleNode("Preferences/Tabs/Tab[@Name=\"Main\"]") != null || enterpriseXML.SelectSingleNode("Preferences/Tabs/Tab[@Name=\"" + sTabName + "\"]") != null)
                     {
-                        XmlNode actionNode = (XmlNode)m_XMLResponseDocument.DocumentElement.AppendChild((XmlNode)m_XMLResponseDocument.CreateElement("epi"));
+                        XmlNode actionNode = m_XMLResponseDocument.DocumentElement.AppendChild(m_XMLResponseDocument.CreateElement("epi"));
 
                         XmlElement preferenceElement = m_XMLResponseDocument.CreateElement("Preferences");
 
@@ -411,9 +411,7 @@ namespace Norvano.VW.RT.Web.Core
                     {
                         XmlDocument rxmlDoc = new XmlDocument();
                         rxmlDoc.Load(preferencesRoot.CreateReader());
-                        XmlNode xn = (XmlNode)rxmlDoc.DocumentElement;
-                        XmlNode Importedxn = m_XMLResponseDocument.ImportNode(xn, true);
-                        m_XMLResponseDocument.DocumentElement.AppendChild(Importedxn);
+                        m_XMLResponseDocument.DocumentElement.AppendChild(m_XMLResponseDocument.ImportNode(rxmlDoc.DocumentElement, true));
                     }
                 }
                 catch (System.Exception ex)

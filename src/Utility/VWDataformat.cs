@@ -267,11 +267,11 @@ namespace Norvano.VW.RT.Web.Utility
                 {
                     // With EDKAsync set, the segment and component are added to the path.
                     // Otherwise only the display address is placed under ../edk.
-                    strURL = string.Format("../edk/{0}/{1}/{2}", segmentName, (object)smpILBO.GetContextValue("ICT_COMPONENTNAME"), (object)smpILBO.GetDisplayURL(tabName));
+                    strURL = string.Format("../edk/{0}/{1}/{2}", segmentName, smpILBO.GetContextValue("ICT_COMPONENTNAME"), smpILBO.GetDisplayURL(tabName));
                 }
                 else
                 {
-                    strURL = string.Format("../edk/{0}", (object)smpILBO.GetDisplayURL(tabName));
+                    strURL = string.Format("../edk/{0}", smpILBO.GetDisplayURL(tabName));
                 }
             }
             else
@@ -279,11 +279,11 @@ namespace Norvano.VW.RT.Web.Utility
                 iedkscreen = (string)smpILBO.GetContextValue("ICT_iEDKSCREEN");
                 if (iedkscreen != null && iedkscreen.ToLower() == "true")
                 {
-                    strURL = string.Format("../iEDK/{0}/{1}/Client/{2}", (object)segmentName, smpILBO.GetContextValue("ICT_COMPONENTNAME"), (object)smpILBO.GetDisplayURL(tabName));
+                    strURL = string.Format("../iEDK/{0}/{1}/Client/{2}", segmentName, smpILBO.GetContextValue("ICT_COMPONENTNAME"), smpILBO.GetDisplayURL(tabName));
                 }
                 else
                 {
-                    strURL = string.Format("../{0}/{1}", smpILBO.GetContextValue("ICT_COMPONENTNAME"), (object)smpILBO.GetDisplayURL(tabName));
+                    strURL = string.Format("../{0}/{1}", smpILBO.GetContextValue("ICT_COMPONENTNAME"), smpILBO.GetDisplayURL(tabName));
                 }
                 // "iedk" is set to "1" when an extension screen exists and to "0" only when the
                 // screen is not a CILBO. A CILBO with no extension file leaves the attribute

@@ -376,8 +376,7 @@ namespace Norvano.VW.RT.Web.Controls.Data
         {
             // Row instances are cast to int, so an instance outside the Int32 range throws
             // OverflowException.
-            RowInstanceData m_rowInstanceData = _rowInstance[Convert.ToInt32(rowInstance)];
-            return m_rowInstanceData;
+            return _rowInstance[Convert.ToInt32(rowInstance)];
         }
 
         private void GetNoOfChildVisibleNodes(long rowInstance, ref long noOfVisibleInstances)

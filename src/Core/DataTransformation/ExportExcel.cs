@@ -344,7 +344,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
                 wbPart.DeletePart(originalhdnsheet2);
 
                 //Calculate rows
-                long totalRows = (long)(totalInstance + 2);
+                long totalRows = totalInstance + 2;
                 int startRow = 2;
                 int startColumn = 1;
                 if (totalRows <= 2)
@@ -840,8 +840,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
         }
         public XAttribute WriteViewAttribute(string AttributeName, string AttributeValue)
         {
-            XAttribute xmlAttribute = null;
-            return xmlAttribute;
+            return null;
         }
         public void DefineColumn(OpenXmlWriter excelWriter)
         {
@@ -1438,13 +1437,11 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
 
             int colIndex = 1;//1. RTModeFlag
 
-            TableColumns colmns = tableColumns1;
-            colmns.Append(new TableColumn() { Id = (UInt32Value)Convert.ToUInt32(colIndex), Name = "RTModeFlag" });
+            tableColumns1.Append(new TableColumn() { Id = (UInt32Value)Convert.ToUInt32(colIndex), Name = "RTModeFlag" });
 
             colIndex = 2;//2. DeleteFlag
 
-            colmns = tableColumns1;
-            colmns.Append(new TableColumn() { Id = (UInt32Value)Convert.ToUInt32(colIndex), Name = "DeleteFlag" });
+            tableColumns1.Append(new TableColumn() { Id = (UInt32Value)Convert.ToUInt32(colIndex), Name = "DeleteFlag" });
 
             foreach (string name in cView.Keys)
             {
@@ -1455,7 +1452,7 @@ namespace Norvano.VW.RT.Web.Core.DataTransformation
                 // equal its header cell text, so both places must change together.
                 string caption = cView[name].Caption.Replace("&apos", "'").Replace("&amp", "&").Replace("&quot", "\"")
                                 .Replace("&lt", "<").Replace("&gt", ">");
-                colmns.Append(
+                tableColumns1.Append(
                             new TableColumn()
                             {
                                 Id = (UInt32Value)Convert.ToUInt32(colIndex),
