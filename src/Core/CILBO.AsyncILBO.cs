@@ -604,7 +604,7 @@ namespace Norvano.VW.RT.Web.Core
                 // Controls are looked up only when an extension type is set. Keys are matched in
                 // lower case, so the ID is case-insensitive here. The base implementation returns
                 // null otherwise.
-                if ((int)extensionType != 0)
+                if (extensionType != ExtensionType.None)
                 {
                     if (_iEDKControls != null && _iEDKControls.ContainsKey(controlID.ToLower()))
                     {
@@ -648,7 +648,7 @@ namespace Norvano.VW.RT.Web.Core
 
                 // The context OU, launching OU and context component controls are kept, so context
                 // survives a reset. Name matching is case-insensitive.
-                if((int)extensionType != 0) {
+                if(extensionType != ExtensionType.None) {
                     string controlName = string.Empty;
                     foreach (IControl controlObj in _iEDKControls.Values)
                     {

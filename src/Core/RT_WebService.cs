@@ -6,6 +6,7 @@ using System.Xml;
 using System.Security.Cryptography;
 using Norvano.VW.RT.Web.Logger;
 using Norvano.VW.RT.Web.Controls;
+using Norvano.VW.RT.Web.UIMetaData;
 
 namespace Norvano.VW.RT.Web.Core {
         /// <summary>
@@ -135,12 +136,12 @@ namespace Norvano.VW.RT.Web.Core {
                     activityName = activityName.Substring(9);
                     m_mapActivities[activityName] = HttpContext.Current.Session[activityName];
                 }
-            else if(!string.IsNullOrEmpty(componentName) && extendedActivityType == 2)
+            else if(!string.IsNullOrEmpty(componentName) && extendedActivityType == (int)CExtendedActivityType.DOCUMENT)
                 {
                     // Type 2 builds the activity in-process from its component name.
                     m_mapActivities[activityName] = new CActivity(componentName, activityName, extendedActivityType);
                 }
-            else if(!string.IsNullOrEmpty(componentName) && extendedActivityType == 1)
+            else if(!string.IsNullOrEmpty(componentName) && extendedActivityType == (int)ILBOType.edk)
                 {
                     // Type 1 loads the extension-kit activity from the RVWEDK assembly by name.
                     // SetLaunchContext is found by reflection and called only if that type has it.
@@ -175,7 +176,7 @@ namespace Norvano.VW.RT.Web.Core {
             
             // ICT_EDKSCREEN records how the screen was created, so disposal later picks the
             // matching activity map.
-            if ( extendedActivityType == 1)
+            if ( extendedActivityType == (int)ILBOType.edk)
             {
                 ilboRecord.m_smpILBO.SetContextValue("ICT_EDKSCREEN", "TRUE");
             }
@@ -504,11 +505,11 @@ namespace Norvano.VW.RT.Web.Core {
                   activityName =  activityName.Substring(9);
                   m_mapActivities[activityName] = HttpContext.Current.Session[activityName];
                }
-               else if(!string.IsNullOrEmpty ( componentName ) && extendedActivityType == 2 )
+               else if(!string.IsNullOrEmpty ( componentName ) && extendedActivityType == (int)CExtendedActivityType.DOCUMENT )
                {
                   m_mapActivities[activityName] = new CActivity(componentName, activityName, extendedActivityType);
                }
-               else if(extendedActivityType == 1 )
+               else if(extendedActivityType == (int)ILBOType.edk )
                {
                    // Unlike GetScreenObject, type 1 here does not need a component name.
                    tObject = Activator.CreateInstance("RVWEDK", "RVWEDK.CActivity");

@@ -3158,10 +3158,10 @@ namespace Norvano.VW.RT.Web.Core
                             // Add MultiValued Controls, only if the Direction is IN
                             try
                             {
-                                // Only segments whose FlowAttribute has the numeric value 0
+                                // Only segments whose FlowAttribute is flowIn
                                 // register their grid for deleted-row removal after a successful
                                 // transaction.
-                                if ((int)m_cCurrentSeg.FlowDirection == 0)
+                                if (m_cCurrentSeg.FlowDirection == FlowAttribute.flowIn)
                                 {
                                     m_alMultilinesMappedToINSeg.Add(objMulti);
                                 }
