@@ -540,12 +540,12 @@ namespace Norvano.VW.RT.Web.Core
                 if (cacheItem != null)
                 {
                     TraceLogger.WriteInfo(TraceLogger.ILSESwitch, _traceCategory, "Processing Service Request from Cached Data.");
-                    return BeginExecuteService_2(cacheItem, cb, reqState);
+                    return BeginExecuteServiceFromCache(cacheItem, cb, reqState);
                 }
                 else
                 {
                     TraceLogger.WriteInfo(TraceLogger.ILSESwitch, _traceCategory, "Processing Service Request thru App Server.");
-                    return BeginExecuteService_1(cb, reqState);
+                    return BeginExecuteServiceOnServer(cb, reqState);
                 }
             }
             catch (Exception ex)
@@ -2629,7 +2629,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        private IAsyncResult BeginExecuteService_2(VirtualWorksRT.tp.CacheBuilder.CacheItem cacheItem, AsyncCallback cb, VWRequestState reqState)
+        private IAsyncResult BeginExecuteServiceFromCache(VirtualWorksRT.tp.CacheBuilder.CacheItem cacheItem, AsyncCallback cb, VWRequestState reqState)
         {
             string traceMessage = string.Empty;
             try
@@ -2664,7 +2664,7 @@ namespace Norvano.VW.RT.Web.Core
             }
         }
 
-        private IAsyncResult BeginExecuteService_1(AsyncCallback cb, VWRequestState reqState)
+        private IAsyncResult BeginExecuteServiceOnServer(AsyncCallback cb, VWRequestState reqState)
         {
             string traceMessage = string.Empty;
             try
@@ -2929,7 +2929,7 @@ namespace Norvano.VW.RT.Web.Core
                     {
                         //Creating the Cache Item.
                         VirtualWorksRT.tp.CacheBuilder.CacheItem cacheItem = new VirtualWorksRT.tp.CacheBuilder.CacheItem();
-                        // These key names must match the ones BeginExecuteService_2 reads back. A
+                        // These key names must match the ones BeginExecuteServiceFromCache reads back. A
                         // renamed or missing entry makes the cached read throw.
                         IDictionary<string, object> item = new Dictionary<string, object>();
                         item.Add("OutMTD", resState.OutMTD);
