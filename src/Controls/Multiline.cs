@@ -320,11 +320,11 @@ namespace Norvano.VW.RT.Web.Controls
                     }
                     string _pageIndex = _newControl.GetAttribute("vsi");
                     string _rowIndex = _newControl.GetAttribute("ri");
-                    if (_newControl.GetAttribute("vsi") != String.Empty && _newControl.GetAttribute("ri") != String.Empty && Convert.ToInt64(_rowIndex) != Convert.ToInt64(_crIndex))
+                    if (_newControl.GetAttribute("vsi") != String.Empty && _newControl.GetAttribute("ri") != String.Empty && (_crIndex == String.Empty || Convert.ToInt64(_rowIndex) != Convert.ToInt64(_crIndex)))
                     {
                         // HLP_CURRENTROW becomes an absolute row from the visible-set start plus
                         // the 1-based row within it. For example, vsi 21 and ri 3 give row 23.
-                        // This happens only when "ri" differs from "cr".
+                        // This happens only when "ri" differs from "cr", or "cr" is empty.
                         _dataModel.ContextData["HLP_CURRENTROW"] = Convert.ToInt64(_pageIndex) + Convert.ToInt64(_rowIndex) - 1;
                     }
                     if (_newControl.SelectSingleNode("id") != null)
@@ -1268,8 +1268,9 @@ namespace Norvano.VW.RT.Web.Controls
                 TraceLogger.Write(TraceLogger.ILMLSwitch, _traceCategory, _traceParameters);
                 _dataModel.SelectRow(instance - 1, selected);
 
-                if ((_rowImgInstance.Count > 0) && (_rowImgInstance.Count < instance) && (_rowImgInstance[(int)(instance - 1)].GetCellViewData("ImageIndex") != null))
-                    _rowImgInstance[Convert.ToInt32(_rowImgInstance[(int)(instance - 1)].GetViewValue("ImageIndex"))].RowSelected = selected;
+                // While a filter is active, the row is also selected in the snapshot at its 1-based ImageIndex.
+                if ((_rowImgInstance.Count > 0) && (_dataModel.GetCellViewData(instance - 1, "ImageIndex") != null) && !string.IsNullOrEmpty(_dataModel.GetCellViewData(instance - 1, "ImageIndex").Value))
+                    _rowImgInstance[Convert.ToInt32(_dataModel.GetCellViewData(instance - 1, "ImageIndex").Value) - 1].RowSelected = selected;
             }
             catch (Exception exp)
             {
@@ -1951,9 +1952,9 @@ namespace Norvano.VW.RT.Web.Controls
                 long _numInstances = GetNumInstances();
                 long rem = 0;
                 // A zero page size makes the division throw. For example, with 10 per page, 25
-                // rows give a last page starting at 21, and 30 rows also give 21.
+                // rows give a last page starting at 21, and 30 rows also give 21; no rows give 1.
                 Math.DivRem(_numInstances, this._noOfVisibleRows, out rem);
-                if (rem > 0)
+                if (rem > 0 || _numInstances == 0)
                 {
                     _curPageIndex = _numInstances / this._noOfVisibleRows * this._noOfVisibleRows + 1;
                 }
@@ -2548,7 +2549,7 @@ namespace Norvano.VW.RT.Web.Controls
                 {
                     return IsRowSelected(instance);
                 }
-                else if (_rowImgInstance.Count > instance)
+                else if (_rowImgInstance.Count >= instance)
                 {
                     return _rowImgInstance[Convert.ToInt32(instance) - 1].RowSelected;
                 }
@@ -2789,7 +2790,7 @@ namespace Norvano.VW.RT.Web.Controls
                             }
                             else if (_dataModel.GetViewInfo(_viewName[_loop]).ColumnType == ViewType.checkbox && _rowImgInstance[_instIndex].GetViewValue(_viewName[_loop]) == string.Empty)
                             {
-                                if ((String)_dataModel.ContextData["CCT_DEFAULT_VALUE_" + _viewName[_loop]] == string.Empty)
+                                if (!string.IsNullOrEmpty((String)_dataModel.ContextData["CCT_DEFAULT_VALUE_" + _viewName[_loop]]))
                                 {
                                     _listValue = (String)_dataModel.ContextData["CCT_DEFAULT_VALUE_" + _viewName[_loop]];
                                 }

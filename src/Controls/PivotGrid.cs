@@ -1546,11 +1546,11 @@ namespace Norvano.VW.RT.Web.Controls
 
             // Delete the row instance from Row Image Data Model
 
-            if ((_rowImgInstance.Count > 0) && (_rowImgInstance.Count< instance)
-                 && (_rowImgInstance[Convert.ToInt32(instance) - 1].GetCellViewData("ImageIndex") != null))
+            // While a filter is active, the row also leaves the snapshot at its 1-based ImageIndex.
+            if ((_rowImgInstance.Count > 0) && !string.IsNullOrEmpty(_dataModel.GetCellViewData(instance - 1, "ImageIndex").Value))
             {
                 int maxRowInstance = _rowImgInstance.Count();
-                for (int i = Convert.ToInt32(_rowImgInstance[Convert.ToInt32(instance) - 1].GetViewValue("ImageIndex")); i <= maxRowInstance - 1; i++)
+                for (int i = Convert.ToInt32(_dataModel.GetCellViewData(instance - 1, "ImageIndex").Value); i <= maxRowInstance - 1; i++)
                 {
                     _rowImgInstance[i - 1] = _rowImgInstance[i];
                 }
@@ -1564,7 +1564,7 @@ namespace Norvano.VW.RT.Web.Controls
             for (int i = (int)(instance - 1); i <= maxRowInstanceCount - 1; i++)
             {
                 if (_dataModel.GetCellViewData(i, "ImageIndex") != null && !string.IsNullOrEmpty(_dataModel.GetCellViewData(i, "ImageIndex").Value))
-                    _dataModel.SetViewData(i, "ImageIndex", (Convert.ToInt32(_dataModel.GetCellViewData(i, "ImageIndex").Value) - 1).ToString());
+                    _dataModel.GetCellViewData(i, "ImageIndex").Value = (Convert.ToInt32(_dataModel.GetCellViewData(i, "ImageIndex").Value) - 1).ToString();
             }
 
             _dataModel.DeleteSelectedInstance(instance - 1);        
@@ -1771,7 +1771,7 @@ namespace Norvano.VW.RT.Web.Controls
             {
                 return IsRowSelected(instance);
             }
-            else if ((_rowImgInstance.Count > instance))
+            else if ((_rowImgInstance.Count >= instance))
             {
                 //secondary grid view
                 return _rowImgInstance[Convert.ToInt32(instance) - 1].RowSelected;
@@ -2303,11 +2303,11 @@ namespace Norvano.VW.RT.Web.Controls
             long rowDiff;
             long rem;
             // Math.DivRem returns the quotient and puts the remainder in rowDiff. For example, 31
-            // rows over 15 gives page start 31; 30 rows gives 16. A page size of 0 throws
-            // DivideByZeroException.
+            // rows over 15 gives page start 31; 30 rows gives 16; no rows give 1. A page size of 0
+            // throws DivideByZeroException.
             rem = Math.DivRem(totalRows, _noOfVisibleRows, out rowDiff);
 
-            if (rowDiff > 0)
+            if (rowDiff > 0 || totalRows == 0)
             {
                 _curPageIndex = (totalRows / _noOfVisibleRows) * _noOfVisibleRows + 1;
             }
@@ -2605,6 +2605,7 @@ namespace Norvano.VW.RT.Web.Controls
             //actual data body
             for (int parentRow = 0; parentRow < _rowImgInstance.Count; parentRow++)
             {
+                equalFound = true;
                 //for each of the filter view fields received
                 for (int i = 0; i < chNum; i++)
                 {
@@ -2686,7 +2687,7 @@ namespace Norvano.VW.RT.Web.Controls
                 {
                     currentInstance = (int)_dataModel.GetNoOfInstances();
                     _dataModel.AddNewInstance(_rowImgInstance[parentRow]);
-                    _dataModel.SetViewData(currentInstance, "ImageIndex", (parentRow + 1).ToString());
+                    _dataModel.GetCellViewData(currentInstance, "ImageIndex").Value = (parentRow + 1).ToString();
                     // This selects by snapshot position, not by the new instance's number in the
                     // filtered model.
                     _dataModel.SelectRow(parentRow + 1, true);
@@ -2816,7 +2817,7 @@ namespace Norvano.VW.RT.Web.Controls
             if (_dataModel.GetModeFlag(rowInstanceCount) == "I")
             {
                 //this is to be used for SetControlValue 
-                _dataModel.SetViewData(rowInstanceCount, "ImageIndex", _rowImgInstance.Count.ToString());
+                _dataModel.GetCellViewData(rowInstanceCount, "ImageIndex").Value = (_rowImgInstance.Count + 1).ToString();
 
                 _dataModel.SelectRow(_rowImgInstance.Count, true);
                 _rowImgInstance.Add(_dataModel.GetInstanceData(rowInstanceCount));

@@ -122,6 +122,8 @@ namespace Norvano.VW.RT.Web.Tests
             Assert.Equal("item16", Column(browser.Send("tskstdend&" + Lines, Post()))[0]);
             Assert.Equal("item1", Column(browser.Send("tskstdhome&" + Lines, Post()))[0]);
             Assert.Equal("16", (string)Grid(browser.Send("tskstdinsert&" + Lines, Post())).Attribute("si"));
+            // A row index posted with an empty current row is taken, not refused.
+            Assert.Empty(browser.Send("tskstdhome&" + Lines, Browser.Scri("<c n=\"grdlines\" cr=\"\" vsi=\"1\" ri=\"2\"/>")).Root.Element("mi").Elements());
         }
 
         [Fact]
