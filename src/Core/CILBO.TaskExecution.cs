@@ -559,8 +559,8 @@ namespace Norvano.VW.RT.Web.Core
                 int ServiceIndex;
                 bool securityInd = true;
                 // When the service is not found in metadata, no segments or data sources are
-                // registered, yet the call below is still made. If serviceExecutor was passed as
-                // null, that call is made on null.
+                // registered, yet the call below is still made, on the session executor when none
+                // was passed.
                 if (_UI.IsServiceExist(((VWMsgRequest)reqState).ServiceName, out ServiceIndex, out securityInd))
                 {
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Metadata found for the Service Name:\"{0}\" ", ((VWMsgRequest)reqState).ServiceName));
@@ -647,6 +647,11 @@ namespace Norvano.VW.RT.Web.Core
                 else
                 {
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Metadata does not found for the Service Name:\"{0}\" ", ((VWMsgRequest)reqState).ServiceName));
+                    if (serviceExecutor == null)
+                    {
+                        serviceExecutor = ((ISessionManager)HttpContext.Current.Session["SessionManager"]).GetServiceExecutor();
+                        serviceExecutor.SetExecutionContext(_componentName, ((VWMsgRequest)reqState).ServiceName, _activityName, _ilboCode);
+                    }
                 }
                 return serviceExecutor.BeginExecuteService(cb, reqState);
             }

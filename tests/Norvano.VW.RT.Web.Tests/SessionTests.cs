@@ -83,6 +83,8 @@ namespace Norvano.VW.RT.Web.Tests
             XDocument answer = browser.Send("samplecheck", Scri("<c n=\"txtcode\" v=\"X\"/>", " TaskType=\"trans\""));
             XElement message = Assert.Single(answer.Root.Element("mi").Elements("msg"));
             Assert.Equal("Code check failed.", (string)message.Attribute("ds"));
+            // A service that the screen's metadata does not describe still runs, with no data.
+            Assert.Empty(browser.Send("sampleping", Scri("", " TaskType=\"trans\"")).Root.Element("mi").Elements());
         }
 
         [Fact]
