@@ -35,6 +35,7 @@ namespace Norvano.VW.RT.Web.Tests
             Assert.Equal("no date", (string)Control(ci, "txtwhen").Attribute("stp"));   // date-time view read in a condition
             Assert.Equal(new[] { "20", "30" }, Control(ci, "grdlines").Element("id").Descendants("vw")
                 .Where(v => (string)v.Attribute("n") == "total").Select(v => (string)v.Attribute("v")));
+            Assert.Equal("6", (string)Control(ci, "grdlines").Element("md").Attribute("vr"));    // SetVisibleRows renders the grid in full
 
             XDocument stopped = Save(browser, "STOP", "");
             Assert.Null(stopped.Root.Element("scri"));

@@ -337,10 +337,9 @@ namespace Norvano.VW.RT.iRule.Engine
                         contStmt.ResetViewInfo();
                     }
                     TraceLogger.WriteInfo(TraceLogger.ILActSwitch, _traceCategory, string.Format("Render Type for the Grid Control \"{0}\" is {1}.", contStmt.ControlName, renderType.ToString()));
-                    // The render type is set after the loop. A SetVisibleRows property applied
-                    // inside the loop sets renderComplete directly, and this assignment then
-                    // overwrites it with renderModified.
-                    if (renderType != RenderType.renderNone)
+                    // The render type is set after the loop. A complete render already asked for,
+                    // as a SetVisibleRows property inside the loop does, is kept.
+                    if (renderType != RenderType.renderNone && gridControl.RenderTypeAs != RenderType.renderComplete)
                         gridControl.RenderTypeAs = renderType;
                 }
                 else
