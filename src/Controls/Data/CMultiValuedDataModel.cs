@@ -134,8 +134,12 @@ namespace Norvano.VW.RT.Web.Controls.Data
                     }
                 }
                 // i becomes the 1-based position for GetListData. If the default is not in the
-                // list, i is -1 before this and 0 after, and GetListData(…, 0) then indexes -1.
+                // list, i is -1 before this and 0 after, and the linked views are left as they are.
                 i++;
+                if (i == 0)
+                {
+                    return;
+                }
 
                 string visibleViewName = viewName;
                 // For a hidden column, the visible partner takes the choice at the same position,
